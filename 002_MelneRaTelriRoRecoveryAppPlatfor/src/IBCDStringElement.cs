@@ -1,0 +1,7 @@
+namespace MelneRa.TelriRo.RecoveryApp.PlatformModel
+{
+	public interface IBCDStringElement
+	{
+		string Value { get; }
+	}
+}
