@@ -29,7 +29,7 @@ namespace MelneRa.Common.Args
 
         public Arguments(string loggerName = null)
         {
-            if (logger != null)
+            if (logger == null)
             {
                 logger = VLLogger.CreateLoggerInstance(loggerName);
             }
@@ -50,7 +50,7 @@ namespace MelneRa.Common.Args
             xmlServerIP = "";
             xmlServerDNS = "";
             xmlNodeName = "";
-            loggerName = "";
+            this.loggerName = "";
             manifestoFileName = "";
             username = "";
             password = "";

@@ -1,7 +1,8 @@
 namespace MelneRa.Logger
 {
   /// <summary>
-  /// Names must match log4net level names; ToString is used for lookup.
+  /// The five log4net level names, and the other names callers use for them. A name's value picks
+  /// the log4net level, so ToString is not used for lookup.
   /// </summary>
   public enum LogLevel
   {
@@ -9,7 +10,17 @@ namespace MelneRa.Logger
     INFO,
     WARN,
     ERROR,
-    FATAL
+    FATAL,
+    VERBOSE = DEBUG,
+    Development1 = DEBUG,
+    Info = INFO,
+    Normal = INFO,
+    Warn = WARN,
+    Warning = WARN,
+    WARNING = WARN,
+    Error = ERROR,
+    EXCEPTION = ERROR,
+    Fatal = FATAL
   }
 
   public enum LogUtility

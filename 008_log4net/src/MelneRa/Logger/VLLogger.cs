@@ -18,7 +18,7 @@ namespace MelneRa.Logger
     /// Process-wide logger: every piece of state below is static, so all callers share one
     /// configuration, one error state and one shutdown state, whichever instance they hold.
     /// </summary>
-    public class QuaraRex
+    public class VLLogger
     {
         private const bool SUCCESS = true;
         private const bool FAIL = false;
@@ -96,10 +96,10 @@ namespace MelneRa.Logger
         /// The field is volatile so the unlocked null check in CreateLoggerInstance(string) sees a
         /// fully constructed instance published by another thread.
         /// </summary>
-        private static volatile QuaraRex singletonLoggerInstance = null;
+        private static volatile VLLogger singletonLoggerInstance = null;
         private static readonly object padlock = new object();
 
-        private QuaraRex()
+        private VLLogger()
         {
         }
         
@@ -107,7 +107,7 @@ namespace MelneRa.Logger
         /// Runs once per process, from inside the lock in CreateLoggerInstance. Clearing the flag
         /// first forces Log4NetConfigure to do its work.
         /// </summary>
-        private QuaraRex(string strExecutableName)
+        private VLLogger(string strExecutableName)
         {
             log4netConfigured = false;
             ConfigureLogger(strExecutableName);
@@ -261,7 +261,7 @@ namespace MelneRa.Logger
         /// Never creates anything. It returns null until CreateLoggerInstance(string) has run at
         /// least once.
         /// </summary>
-        public static QuaraRex CreateLoggerInstance()
+        public static VLLogger CreateLoggerInstance()
         {
             return singletonLoggerInstance;
         }
@@ -271,7 +271,7 @@ namespace MelneRa.Logger
         /// inner check stops two racing first callers from both configuring. The executable name
         /// counts only on the very first call and is ignored on every later one.
         /// </summary>
-        public static QuaraRex CreateLoggerInstance(string strExecutableName)
+        public static VLLogger CreateLoggerInstance(string strExecutableName)
         {
             if (singletonLoggerInstance == null)
             {
@@ -279,7 +279,7 @@ namespace MelneRa.Logger
                 {
                     if (singletonLoggerInstance == null)
                     {
-                        singletonLoggerInstance = new QuaraRex(strExecutableName);
+                        singletonLoggerInstance = new VLLogger(strExecutableName);
                     }
                 }
             }
@@ -389,7 +389,7 @@ namespace MelneRa.Logger
                 {
                     return LoggerSHUTDOWN;
                 }
-                else if (log4netConfigured)
+                else if (!log4netConfigured)
                 {
                     return LoggerNOT_CONFIGURED;
                 }
@@ -444,7 +444,7 @@ namespace MelneRa.Logger
                 {
                     return LoggerSHUTDOWN;
                 }
-                else if (log4netConfigured)
+                else if (!log4netConfigured)
                 {
                     return LoggerNOT_CONFIGURED;
                 }
@@ -499,7 +499,7 @@ namespace MelneRa.Logger
                 {
                     return LoggerSHUTDOWN;
                 }
-                else if (log4netConfigured)
+                else if (!log4netConfigured)
                 {
                     return LoggerNOT_CONFIGURED;
                 }
@@ -547,7 +547,7 @@ namespace MelneRa.Logger
                 {
                     return LoggerSHUTDOWN;
                 }
-                else if (log4netConfigured)
+                else if (!log4netConfigured)
                 {
                     return LoggerNOT_CONFIGURED;
                 }
@@ -595,7 +595,7 @@ namespace MelneRa.Logger
                 {
                     return LoggerSHUTDOWN;
                 }
-                else if (log4netConfigured)
+                else if (!log4netConfigured)
                 {
                     return LoggerNOT_CONFIGURED;
                 }
@@ -643,7 +643,7 @@ namespace MelneRa.Logger
                 {
                     return LoggerSHUTDOWN;
                 }
-                else if (log4netConfigured)
+                else if (!log4netConfigured)
                 {
                     return LoggerNOT_CONFIGURED;
                 }
@@ -691,7 +691,7 @@ namespace MelneRa.Logger
                 {
                     return LoggerSHUTDOWN;
                 }
-                else if (log4netConfigured)
+                else if (!log4netConfigured)
                 {
                     return LoggerNOT_CONFIGURED;
                 }
@@ -736,7 +736,7 @@ namespace MelneRa.Logger
                 {
                     return LoggerSHUTDOWN;
                 }
-                else if (log4netConfigured)
+                else if (!log4netConfigured)
                 {
                     return LoggerNOT_CONFIGURED;
                 }
@@ -849,6 +849,12 @@ namespace MelneRa.Logger
         // if you format a number by applying a number formatting style in the {0:c} sense, then the 
         // call to string.Format() returns a formatted string which is good to log in the log file.
         // I have only set this method up for 6 arguments to keep the function arugment complexity under control.
+        // Callers that pass no LogLevel log at INFO, the same as LogMessages.
+        public void LogMessage(string strMessage, params object[] args)
+        {
+            LogMessages(strMessage, args);
+        }
+
         public void LogMessages(string strMessage, params object[] args)
         {
 
@@ -1330,7 +1336,9 @@ namespace MelneRa.Logger
         internal void Log4netChangeLoggingLevel(LogLevel enumLogLevel, string strLoggerName)
         {
             //The log level is what we are wanting to change the logging to:
-            string logLevel = enumLogLevel.ToString();
+            // Several LogLevel names share one value, so the log4net level name is taken from the value.
+            string logLevel = enumLogLevel == LogLevel.INFO ? "INFO" : enumLogLevel == LogLevel.WARN ? "WARN"
+                : enumLogLevel == LogLevel.ERROR ? "ERROR" : enumLogLevel == LogLevel.FATAL ? "FATAL" : "DEBUG";
             
 
             //The logger object is just for determining what the current logging level is in case it fails while 
