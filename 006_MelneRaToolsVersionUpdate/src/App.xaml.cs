@@ -1,8 +1,5 @@
 using System.Windows;
 using System.Windows.Shell;
-using Microsoft.WindowsAPICodePack.Shell;
-using Microsoft.WindowsAPICodePack.Taskbar;
-using MelneRa.Tools.VersionUpdate.CommandLine;
 
 namespace MelneRa.Tools.VersionUpdate {
 	/// <summary>

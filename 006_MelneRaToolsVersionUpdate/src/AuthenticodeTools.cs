@@ -195,6 +195,47 @@ namespace MelneRa.Tools.VersionUpdate
 	}
 
 	/// <summary>
+	/// Defines the WinVerifyTrust input for one file (WINTRUST_DATA), in its native field order.
+	/// </summary>
+	[StructLayout(LayoutKind.Sequential)]
+	internal struct WINTRUST_DATA
+	{
+		public UInt32 cbStruct;
+		public IntPtr pPolicyCallbackData;
+		public IntPtr pSIPClientData;
+		public UiChoice dwUIChoice;
+		public RevocationCheckFlags fdwRevocationChecks;
+		public UnionChoice dwUnionChoice;
+
+		/// <summary>
+		/// Points to a native copy of the WINTRUST_FILE_INFO (dwUnionChoice File).
+		/// </summary>
+		public IntPtr pInfoStruct;
+		public StateAction dwStateAction;
+		public IntPtr hWVTStateData;
+		public IntPtr pwszURLReference;
+		public TrustProviderFlags dwProvFlags;
+		public UIContext dwUIContext;
+
+		/// <summary>
+		/// Checks one file with no UI and no revocation check. The copy of fileInfo lives in
+		/// HGlobal memory, which this struct does not free.
+		/// </summary>
+		/// <param name="fileInfo">The file to check.</param>
+		public WINTRUST_DATA(WINTRUST_FILE_INFO fileInfo)
+			: this() {
+			this.cbStruct = (uint)Marshal.SizeOf(typeof(WINTRUST_DATA));
+			this.dwUIChoice = UiChoice.NoUI;
+			this.fdwRevocationChecks = RevocationCheckFlags.None;
+			this.dwUnionChoice = UnionChoice.File;
+			this.pInfoStruct = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(WINTRUST_FILE_INFO)));
+			Marshal.StructureToPtr(fileInfo, this.pInfoStruct, false);
+			this.dwStateAction = StateAction.Ignore;
+			this.dwUIContext = UIContext.Execute;
+		}
+	}
+
+	/// <summary>
 	/// Owns a raw buffer and frees it with the method that allocated it. The finalizer frees it if
 	/// Dispose is never called.
 	/// </summary>

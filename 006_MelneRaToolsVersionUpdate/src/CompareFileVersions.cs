@@ -218,8 +218,7 @@ namespace MelneRa.Tools.VersionUpdate
                     else
                     {
                         logger.LogMessage("Error: zip filename is invalid (null or empty string) (code 82)", LogLevel.Error);
-                        // Exits with 81 even though the message and log say code 82.
-                        ExitApp(81, "01 Invalid update filename (code 82)~");
+                        ExitApp(82, "01 Invalid update filename (code 82)~");
                     }
                 }
                 else

@@ -10,7 +10,6 @@ using MelneRa.Common.Args;
 using MelneRa.Logger;
 using Ionic.Zip;
 
-using NewVersionUpdateProgram;
 using System.Windows.Threading;
 
 
@@ -180,7 +179,7 @@ namespace MelneRa.Tools.VersionUpdate
                 else
                 {
                     logger.LogMessage("Error: zip filename is invalid (null or empty string) (code 82)", LogLevel.ERROR);
-                    this.ExitApp(81, "01 Invalid update filename (code 82)~");
+                    this.ExitApp(82, "01 Invalid update filename (code 82)~");
                 }
             }
             else
@@ -262,7 +261,7 @@ namespace MelneRa.Tools.VersionUpdate
 
             if (waitReturn == "SUCCESS")
             {
-                logger.LogMessage("{0} has closed. Return from work thread was {0}. Start downloading the new version...", callerArgs.exeFileName, waitReturn);
+                logger.LogMessage("{0} has closed. Return from work thread was {1}. Start downloading the new version...", callerArgs.exeFileName, waitReturn);
 
                 this._StatusString = "A newer version is being installed.";
                 OnPropertyChanged("StatusString");
@@ -708,7 +707,7 @@ namespace MelneRa.Tools.VersionUpdate
 
                                     while ((line = file.ReadLine()) != null)
                                     {
-                                        if (line.Substring(0, 3) != "// ")
+                                        if (!line.StartsWith("// ", StringComparison.Ordinal))
                                         {
                                             string x = tempFolder + "\\" + line;
 

@@ -47,7 +47,7 @@ namespace MelneRa.Tools.VersionUpdate
             InitializeComponent();
             returnValue = 99;
             MessageBox.Show("Inside MainWindow() default ctor - DON'T WANT TO BE HERE");
-            MainWindowData mwd = new MainWindowData();
+            mwd = new MainWindowData();
             this.DataContext = mwd;
         }
         

@@ -1,6 +1,5 @@
 using MelneRa.Common.Args;
 using MelneRa.Logger;
-using MelneRa.Common.Convert;
 
 using MelneRa.Common.EncryptDecrypt;
 
@@ -185,11 +184,11 @@ namespace MelneRa.Tools.VersionUpdate
                     }
                      
                     MainWindow mainCheckForUpdatesWindow = new MainWindow( callerArgs );
+                    logger = VLLogger.CreateLoggerInstance(callerArgs.loggerName);
                     Application app = new Application();
                     mainWindowApp = app;
 
-                    // An exception escaping the message loop returns 4, and it is logged only when
-                    // a logger has been set.
+                    // An exception escaping the message loop is logged and returns 4.
                     try
                     {
                         app.Run( mainCheckForUpdatesWindow );
@@ -422,6 +421,11 @@ namespace MelneRa.Tools.VersionUpdate
                     callerArgs.xmlServerDNS = xmlServerDNS;
                     callerArgs.xmlNodeName = xmlNodeName;
                     callerArgs.loggerName = loggerName;
+                    // The EXE server serves the update zip, the EXE name gives the file names and
+                    // the program folder is the current directory (its path below the drive root).
+                    callerArgs.zipPackageUrl = exeServerURL;
+                    callerArgs.assemblyName = Path.GetFileNameWithoutExtension(exeFileName);
+                    callerArgs.exePath = Directory.GetCurrentDirectory().Substring(Path.GetPathRoot(Directory.GetCurrentDirectory()).Length);
 
 
                     MainWindow mainCheckForUpdatesWindow = new MainWindow( callerArgs );
