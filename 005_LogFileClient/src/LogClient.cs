@@ -116,7 +116,7 @@ namespace LogFileClient
             {
               Console.WriteLine("There was a communication problem. " + commException.Message + commException.StackTrace);
               // The match is case-sensitive. Without "unauthorized" in the message or the inner
-              // message, the result stays ERROR, and error receives only the outer message.
+              // message, the result stays ERROR, and error receives the outer and inner messages.
               if (commException.Message.Contains("unauthorized"))
               {
                 retVal = LogFileError.INVALID_TOKEN;
@@ -126,21 +126,21 @@ namespace LogFileClient
                 retVal = LogFileError.INVALID_TOKEN;
               }
               string err = commException.Message;
-              error = err;
               if (commException.InnerException != null)
               {
                 err = err + commException.InnerException.Message;
               }
+              error = err;
             }
             catch (Exception unkownException)
             {
               // error receives the message, then "__WW_", then the full exception text including
-              // the stack trace.
+              // the stack trace, then the inner message.
               string err = "Exception Encountered:" + unkownException.Message + "__WW_" + unkownException.ToString();
-              error = err;
               if(unkownException.InnerException != null) {
                 err = err + unkownException.InnerException.Message;
               }
+              error = err;
             }
             return retVal;
         }
