@@ -6,6 +6,8 @@ using System.Text;
 using System.IO;
 using MelneRa.TelriRo.Common.DeviceAndDriverControl;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("DeviceControl.Tests")]
+
 namespace Win32SetupAPI
 {
     /// <summary>
@@ -14,8 +16,9 @@ namespace Win32SetupAPI
     public class DeviceInformationProvider
     {
         /// <summary>
-        /// HRESULT compared against the inner exception of a failed service lookup; any other
-        /// failure there is swallowed and the device is still listed.
+        /// HRESULT of the inner exception (Win32Exception) of a failed service lookup: that service
+        /// is not present on the computer and is ignored, the device is still listed; any other
+        /// failure there (a rejected service) drops the device.
         /// </summary>
         public const Int32 E_FAIL = unchecked((Int32)0x80004005);
         private string computerName;
@@ -184,8 +187,9 @@ namespace Win32SetupAPI
                         DD.SystemCreationClassName = (string)(mo["SystemCreationClassName"] != null ? mo["SystemCreationClassName"].ToString() : null);
                         DD.SystemName = (string)(mo["SystemName"] != null ? mo["SystemName"].ToString() : null);                     
                         
-                        // The string is broken up by back slashes.
-                        var parts = DD.DeviceID.Split(new[] { '\\'});
+                        // The string is broken up by back slashes; the device's setup class name
+                        // (e.g. DiskDrive, read from its class key) is added as one more part.
+                        var parts = (DD.DeviceID + "\\" + Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\SYSTEM\CurrentControlSet\Control\Class\" + DD.ClassGuid, "Class", null)).Split(new[] { '\\'});
                         var IsAMatch = false;
                         var isExcluded = false;
 
@@ -208,10 +212,9 @@ namespace Win32SetupAPI
 
                         if (IsAMatch && !isExcluded)
                         {
-                            // A rejecting SetupException below is caught by the catch right after
-                            // it, so a stopped or recognizer service only gets its device dropped
-                            // if that exception carries an E_FAIL inner exception, which these
-                            // never do.
+                            // A stopped or recognizer service rejects the device: it is not
+                            // listed. A service that is not present on the computer is ignored
+                            // and the device is still listed.
                             if (DD.Service!=null) // check if it's the service we'd expect to see
                             {
                                 // if the service is not running, any service type will cause an exception
@@ -234,10 +237,9 @@ namespace Win32SetupAPI
                                 }
                                 catch (Exception e3)
                                 {
-                                    if ( (e3.InnerException!=null) && (e3.InnerException.HResult == E_FAIL))
+                                    if (!((e3.InnerException!=null) && (e3.InnerException.HResult == E_FAIL)))
                                     {
-                                        var potentialException = new SetupException("Ignoring ServiceType: " + DD.Service + " as that service type is not present on the computer.", e3, 0);
-                                        throw potentialException;
+                                        continue;
                                     }
                                 }                                                                                                     
                             }
@@ -260,8 +262,7 @@ namespace Win32SetupAPI
             }
             catch (Exception e)
             {
-                // Every failure, including the rethrown service exception, reaches the caller
-                // wrapped once more in a SetupException.
+                // Every other failure reaches the caller wrapped once more in a SetupException.
                 var newE = new SetupException("Unexpected exception in RetrieveDeviceDescriptions", e, 0);
                 throw newE;
             }
@@ -274,7 +275,7 @@ namespace Win32SetupAPI
         /// </summary>
         /// <param name="searchString">a string for which to search</param>
         /// <param name="stringsToLookInside">a list of strings in which to search for the searchString</param>
-        private bool ThereIsAMatch(string searchString, string[] stringsToLookInside)
+        internal bool ThereIsAMatch(string searchString, string[] stringsToLookInside)
         {
             // Exact, case-sensitive comparison; a null array throws.
             foreach (var hayStringToLookInside in stringsToLookInside)

@@ -565,7 +565,7 @@ namespace MelneRa.TelriRo.Common.DeviceAndDriverControl
                         retVal = Convert.ToString(decValue);
                     }
                 }
-                else if (curPropType == SafeNativeMethods.DEVPROP_TYPE_GUID)
+                else if ((curPropType & ~SafeNativeMethods.DEVPROP_TYPEMOD_ARRAY) == SafeNativeMethods.DEVPROP_TYPE_GUID)
                 {
                     string[] guidValues = null;
 
@@ -846,7 +846,7 @@ namespace MelneRa.TelriRo.Common.DeviceAndDriverControl
                 // returned.
                 CM_Get_DevNode_Status_Result = SafeNativeMethods.CM_Get_DevNode_Status(out DevNodeStatus, out ProblemNumber, devdata.devInst, 0);
 
-                bool bDisabled = false;
+                bool bDisabled = (DN_HAS_PROBLEM & DevNodeStatus) != 0 && ProblemNumber == 0x16; // CM_PROB_DISABLED
                 if ((DN_HAS_PROBLEM & DevNodeStatus) != 0)
                 {
                     // The lookup throws KeyNotFoundException for a problem number the table lacks.
