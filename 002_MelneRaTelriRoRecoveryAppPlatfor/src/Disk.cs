@@ -866,6 +866,7 @@ namespace MelneRa.TelriRo.RecoveryApp.PlatformModel
                         }
                         else
                         {
+                            copyToDiskSegment.Partition = copyToPartition;
                             partitions.Add(copyToPartition);
                         }
                     }

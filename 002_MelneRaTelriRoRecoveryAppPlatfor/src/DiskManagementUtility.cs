@@ -1,5 +1,4 @@
 using MelneRa.TelriRo.Common.Exceptions;
-using MelneRa.TelriRo.RecoveryApp.PlatformModel.StorageSystem;
 using MelneRa.Logger;
 using System.Linq;
 using System;

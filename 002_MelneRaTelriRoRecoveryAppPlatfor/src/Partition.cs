@@ -1,6 +1,5 @@
 using System;
 using MelneRa.TelriRo.Common;
-using VLLogger;
 
 namespace MelneRa.TelriRo.RecoveryApp.PlatformModel
 {

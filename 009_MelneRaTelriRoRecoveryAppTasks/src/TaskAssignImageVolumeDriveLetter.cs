@@ -153,11 +153,11 @@ namespace MelneRa.TelriRo.RecoveryApp.Tasks
                         string[] mountPoints = scratchVolume.GetMountPoints();
                         foreach (string mountPoint in mountPoints)
                         {
-                            // Mount points are matched by the target's current letter but
-                            // rewritten by replacing the wanted letter with the spare one.
+                            // Mount points on the target's current letter move with it to the
+                            // restored volume's letter.
                             if (mountPoint.StartsWith(scratchTarget.DriveLetter))
                             {
-                                string newMountPoint = mountPoint.Replace(newDriveLetter, nextDriveLetter);
+                                string newMountPoint = mountPoint.Replace(scratchTarget.DriveLetter, newDriveLetter);
                                 Func<IVolume> currentVolumeGetter = () => { return scratchVolume; };
                                 AddSubtask(new TaskUpdateVolumeMountPoint(
                                     currentVolumeGetter,

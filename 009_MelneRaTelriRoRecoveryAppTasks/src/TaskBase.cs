@@ -1,4 +1,6 @@
 using System;
+using System.ComponentModel;
+using System.Runtime.InteropServices;
 using System.Collections.Generic;
 using MelneRa.TelriRo.Common;
 using MelneRa.TelriRo.Common.Exceptions;

@@ -70,7 +70,7 @@ namespace MelneRa.TelriRo.RecoveryApp.Tasks
             }
             catch (Exception e)
             {
-                string message = "Checking if initializing the BCD boot manager is allowed.";
+                string message = "Checking if cleaning the disk is allowed.";
                 throw new UnexpectedExceptionCaughtException(message, e);
             }
         }

@@ -1,6 +1,5 @@
 using System;
 
-using MelneRa.TelriRo.Common.Logging;
 using MelneRa.TelriRo.Common.Exceptions;
 
 using MelneRa.TelriRo.RecoveryApp.PlatformModel;

@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 
-using MelneRa.TelriRo.Common.Logging;
 using MelneRa.TelriRo.Common.Exceptions;
 using MelneRa.TelriRo.RecoveryApp.PlatformModel;
 
@@ -164,7 +163,7 @@ namespace MelneRa.TelriRo.RecoveryApp.Tasks
 
                 // associate BCD device object with BCD device element of boot entry to be created
                 BCDDeviceElement devicePart = new BCDDeviceElement(scratchPadStore,
-                    BCDElementTypes.BCDLIBRARY_DEVICE_APPLICATION_DEVICE, "Application device",
+                    BootManagementConstants.BCDLibrary_ApplicationDevice, "Application device",
                     devElement);
 
                 // Both the image file and its OS configuration are needed to find the loader path,
@@ -193,7 +192,7 @@ namespace MelneRa.TelriRo.RecoveryApp.Tasks
 
                 // create path for osloader to use to find winload.exe
                 BCDStringElement pathPart = new BCDStringElement(scratchPadStore,
-                    BCDElementTypes.BCDLIBRARY_STRING_APPLICATION_PATH, "Application path",
+                    BootManagementConstants.BCDLibrary_ApplicationPath, "Application path",
                     systemRoot);
 
                 // next create new application object
@@ -286,7 +285,7 @@ namespace MelneRa.TelriRo.RecoveryApp.Tasks
 
                 // associate BCD device object with BCD device element of boot entry to be created
                 BCDDeviceElement devicePart = new BCDDeviceElement(targetStore,
-                    BCDElementTypes.BCDLIBRARY_DEVICE_APPLICATION_DEVICE, "Application device",
+                    BootManagementConstants.BCDLibrary_ApplicationDevice, "Application device",
                     devElement);
 
                 IImageFile volRestorebackupFile = VolumeToRestore.ImageFile;
@@ -311,7 +310,7 @@ namespace MelneRa.TelriRo.RecoveryApp.Tasks
 
                 // create path for osloader to use to find winload.exe
                 BCDStringElement pathPart = new BCDStringElement(targetStore,
-                    BCDElementTypes.BCDLIBRARY_STRING_APPLICATION_PATH, "Application path",
+                    BootManagementConstants.BCDLibrary_ApplicationPath, "Application path",
                     systemRoot);
 
                 // next create new application object

@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 
-using MelneRa.TelriRo.Common.Logging;
 using MelneRa.TelriRo.Common.Exceptions;
 
 using MelneRa.TelriRo.RecoveryApp.PlatformModel;
@@ -314,7 +313,7 @@ namespace MelneRa.TelriRo.RecoveryApp.Tasks
                 // after that the chosen offset is fixed and later checks search at it.
                 if (offset == ulong.MaxValue)
                 {
-                    bool gotOffset = scratchPadDisk.BestOffsetAndSizeFor(minsize, maxsize, ref workingOffset, ref workingExtent);
+                    bool gotOffset = scratchPadDisk.BestOffsetAndSizeFor(minsize, maxsize, out workingOffset, out workingExtent);
 
                     if (!gotOffset)
                     {
@@ -326,7 +325,7 @@ namespace MelneRa.TelriRo.RecoveryApp.Tasks
                 }
                 else
                 {
-                    bool gotOffset = scratchPadDisk.BestOffsetAndSizeFor(offset, minsize, maxsize, ref workingOffset, ref workingExtent);
+                    bool gotOffset = scratchPadDisk.BestOffsetAndSizeFor(offset, minsize, maxsize, out workingOffset, out workingExtent);
 
                     if (!gotOffset)
                     {

@@ -1,6 +1,5 @@
 using System;
 
-using MelneRa.TelriRo.Common.Logging;
 using MelneRa.TelriRo.Common.Exceptions;
 
 using MelneRa.TelriRo.RecoveryApp.PlatformModel;
@@ -321,7 +320,7 @@ namespace MelneRa.TelriRo.RecoveryApp.Tasks
 
             IPartition newPart = this.NewPartition;
             if (newPart == null)
-            { throw new TelriRoException("Failed to create a new MBR partition."); }
+            { throw new TelriRoException("Failed to create a new GPT partition."); }
 
             IPartitionGPT gptPart = newPart as IPartitionGPT;
             // The same values are set as in the trial run, so the real partition matches the one

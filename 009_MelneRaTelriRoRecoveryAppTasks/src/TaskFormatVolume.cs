@@ -187,7 +187,7 @@ namespace MelneRa.TelriRo.RecoveryApp.Tasks
                 //  First delete any boot apps in the store.
                 foreach (IBCDApplication app in apps)
                 {
-                    if (app.ApplicationType == BCDApplicationType.Boot)
+                    if (app.ApplicationType == BCDApplicationType.OSLoader)
                     {
                         // The store is looked up again when the subtask runs instead of being
                         // captured now, because earlier removals can change it.
@@ -205,7 +205,7 @@ namespace MelneRa.TelriRo.RecoveryApp.Tasks
                 //  then delete boot manager (bootmgr) in the store.
                 foreach (IBCDApplication app in apps)
                 {
-                    if (app.ApplicationType == BCDApplicationType.WindowsBootManager)
+                    if (app.ApplicationType == BCDApplicationType.BootManager)
                     {
                         Func<IBCDStore> store = () => { return TasksUtility.BCDStoreForVolume(scratchTarget); };
                         Func<IBCDApplication> ia = () => { return app; };
@@ -221,7 +221,7 @@ namespace MelneRa.TelriRo.RecoveryApp.Tasks
                 //  finally delete non-boot-manager and non-boot apps in the store.
                 foreach (IBCDApplication app in apps)
                 {
-                    if (app.ApplicationType != BCDApplicationType.WindowsBootManager && app.ApplicationType != BCDApplicationType.Boot)
+                    if (app.ApplicationType != BCDApplicationType.BootManager && app.ApplicationType != BCDApplicationType.OSLoader)
                     {
                         Func<IBCDStore> store = () => { return TasksUtility.BCDStoreForVolume(scratchTarget); };
                         Func<IBCDApplication> ia = () => { return app; };

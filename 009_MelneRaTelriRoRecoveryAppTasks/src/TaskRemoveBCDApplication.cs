@@ -136,7 +136,7 @@ namespace MelneRa.TelriRo.RecoveryApp.Tasks
                 bool allowed = true;
                 // Removing the Windows Boot Manager is refused unless Force is set.
                 if (this.Force == false &&
-                    tempApp.ApplicationType == BCDApplicationType.WindowsBootManager)
+                    tempApp.ApplicationType == BCDApplicationType.BootManager)
                 {
                     this.AddReasonNotAllowed(ReasonNotAllowed.CannotRemoveExistingBootManager);
                     allowed = false;

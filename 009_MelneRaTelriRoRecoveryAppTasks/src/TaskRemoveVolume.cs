@@ -18,7 +18,7 @@ namespace MelneRa.TelriRo.RecoveryApp.Tasks
 
 		private Func<IVolume> targetFunc;
 		private IVolume targetVolume;
-		private Dictionary<IDisk, IDiskSegment> targetDiskSegments;
+		private List<KeyValuePair<IDisk, IDiskSegment>> targetDiskSegments;
 
 		// constructors
 
@@ -28,7 +28,7 @@ namespace MelneRa.TelriRo.RecoveryApp.Tasks
 			// that resolves only when the task is checked, after earlier steps have run.
 			targetFunc = () => { return target; };
 			targetVolume = null;
-			targetDiskSegments = new Dictionary<IDisk, IDiskSegment>();
+			targetDiskSegments = new List<KeyValuePair<IDisk, IDiskSegment>>();
 		}
 
 		// For TaskCreateAllVolumes
@@ -36,7 +36,7 @@ namespace MelneRa.TelriRo.RecoveryApp.Tasks
 		{
 			targetFunc = target;
 			targetVolume = null;
-			targetDiskSegments = new Dictionary<IDisk, IDiskSegment>();
+			targetDiskSegments = new List<KeyValuePair<IDisk, IDiskSegment>>();
 		}
 
 		// accessible properties
@@ -49,7 +49,7 @@ namespace MelneRa.TelriRo.RecoveryApp.Tasks
 			}
 		}
 
-		public Dictionary<IDisk, IDiskSegment> TargetDiskSegments
+		public List<KeyValuePair<IDisk, IDiskSegment>> TargetDiskSegments
 		{
 			get
 			{
@@ -117,7 +117,7 @@ namespace MelneRa.TelriRo.RecoveryApp.Tasks
 				// queued as loaders, then managers, then everything else.
 				foreach (IBCDApplication app in apps)
 				{
-					if (app.ApplicationType == BCDApplicationType.WindowsBootLoader)
+					if (app.ApplicationType == BCDApplicationType.OSLoader)
 					{
 						TaskRemoveBCDApplication subtask = new TaskRemoveBCDApplication(VolumeToRestore, () => { return app; }, () => { return TasksUtility.BCDStoreForVolume(scratchTarget); }, () => { return scratchTarget; }, Machine, ScratchPad);
 						subtask.Force = Force;
@@ -128,7 +128,7 @@ namespace MelneRa.TelriRo.RecoveryApp.Tasks
 				// 2. Any application objects that refer to the standalone system partition's BCD applications.
 				foreach (IBCDApplication app in apps)
 				{
-					if (app.ApplicationType == BCDApplicationType.WindowsBootManager)
+					if (app.ApplicationType == BCDApplicationType.BootManager)
 					{
 						TaskRemoveBCDApplication subtask = new TaskRemoveBCDApplication(VolumeToRestore, () => { return app; }, () => { return TasksUtility.BCDStoreForVolume(scratchTarget); }, () => { return scratchTarget; }, Machine, ScratchPad);
 						subtask.Force = Force;
@@ -139,7 +139,7 @@ namespace MelneRa.TelriRo.RecoveryApp.Tasks
 				// 3. All remaining BCD applications.
 				foreach (IBCDApplication app in apps)
 				{
-					if (app.ApplicationType != BCDApplicationType.WindowsBootLoader && app.ApplicationType != BCDApplicationType.WindowsBootManager)
+					if (app.ApplicationType != BCDApplicationType.OSLoader && app.ApplicationType != BCDApplicationType.BootManager)
 					{
 						TaskRemoveBCDApplication subtask = new TaskRemoveBCDApplication(VolumeToRestore, () => { return app; }, () => { return TasksUtility.BCDStoreForVolume(scratchTarget); }, () => { return scratchTarget; }, Machine, ScratchPad);
 						subtask.Force = Force;
@@ -211,9 +211,8 @@ namespace MelneRa.TelriRo.RecoveryApp.Tasks
 				{
 					IDiskSegment diskSegment = partitions[i].DiskSegment;
 					IDisk disk = diskSegment.Disk;
-					// Keyed by disk, so a volume with two partitions on the same disk makes Add
-					// throw; segments are saved so that UndoTask can recreate them.
-					targetDiskSegments.Add(disk, diskSegment);
+					// Segments are saved so that UndoTask can recreate them.
+					targetDiskSegments.Add(new KeyValuePair<IDisk, IDiskSegment>(disk, diskSegment));
 					disk.RemovePartition(partitions[i]);
 				}
 			}
@@ -235,8 +234,9 @@ namespace MelneRa.TelriRo.RecoveryApp.Tasks
 			{
 				List<IPartition> newPartitions = new List<IPartition>();
 				uint newPartitionNumber;
-				foreach (IDisk disk in targetDiskSegments.Keys)
+				foreach (KeyValuePair<IDisk, IDiskSegment> diskAndSegment in targetDiskSegments)
 				{
+					IDisk disk = diskAndSegment.Key;
 					// Each recreated partition takes the next free number on its disk: for
 					// existing numbers 1, 2 and 4 it gets 5, and on an empty disk it gets 1.
 					newPartitionNumber = 0;
@@ -248,13 +248,13 @@ namespace MelneRa.TelriRo.RecoveryApp.Tasks
 						}
 					}
 					newPartitionNumber++;
-					newPartitions.Add(disk.CreateNewPartitionForOffsetAndSize(targetDiskSegments[disk].Offset, targetDiskSegments[disk].Extent, newPartitionNumber));
+					newPartitions.Add(disk.CreateNewPartitionForOffsetAndSize(diskAndSegment.Value.Offset, diskAndSegment.Value.Extent, newPartitionNumber));
 				}
 				// Clearing makes a second undo do nothing to the disks, but the volume creation
 				// below then fails on the empty list.
 				targetDiskSegments.Clear();
 				// The first recreated partition becomes the primary of the volume; the rest are
-				// added in dictionary order.
+				// added in removal order.
 				IVolume newVolume = Machine.CreateNewVolume(targetVolume.Win32Path, newPartitions[0], newPartitions[0].NTDevice);
 				((Volume)newVolume).Size = targetVolume.Size;
 				for (int i = 1; i < newPartitions.Count; i++)

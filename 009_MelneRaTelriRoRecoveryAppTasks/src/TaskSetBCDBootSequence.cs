@@ -4,7 +4,6 @@ using System.Linq;
 using System.Text;
 using MelneRa.TelriRo.Common.Exceptions;
 using MelneRa.TelriRo.RecoveryApp.PlatformModel;
-using VLLogger;
 
 namespace MelneRa.TelriRo.RecoveryApp.Tasks
 {
@@ -128,7 +127,7 @@ namespace MelneRa.TelriRo.RecoveryApp.Tasks
                         store.GetApplications())
                     {
                         if (application.ApplicationType ==
-                            BCDApplicationType.BCDBootMgr)
+                            BCDApplicationType.BootManager)
                         {
                             bootManager =
                                 application as

@@ -181,16 +181,14 @@ namespace MelneRa.TelriRo.RecoveryApp.Tasks
         } // end DoTask
 
         /// <summary>
-        /// Reverses the change on the machine that owns the volume captured by CheckAllowed. That
-        /// machine may be the scratch copy and not this.Machine, and targetVolume is null unless
-        /// CheckAllowed ran first.
+        /// Reverses the change on the real machine model that DoTask changed.
         /// </summary>
         internal override void UndoTask()
         {
             try
             {
                 IVolume machineVolume = DiskManagementUtility.FindMatchingVolumeIn(
-                    this.Target, this.targetVolume.Machine);
+                    this.Target, this.Machine);
 
                 // The new mount point may already be gone, so a failed removal is ignored before
                 // the original is restored.

@@ -128,7 +128,7 @@ namespace MelneRa.TelriRo.RecoveryApp.Tasks
           }
         }
         ReasonNotAllowed r;
-        if (this.VolumeToRestore.ImageVolumeType == ImageVolumeType.Bootable)
+        if (this.VolumeToRestore.ImageVolumeType == ImageVolumeType.Boot)
         {
           // Boot is judged against the scratch machine, whose firmware is the same as the real one
           // it was cloned from.

@@ -594,7 +594,7 @@ namespace MelneRa.TelriRo.RecoveryApp.Tasks
           reason = ReasonNotAllowed.FirmwareNotRecognized;
           return false;
         }
-        if (disk.PartitionStyle == PartitionStyle.Raw)
+        if (disk.PartitionStyle == PartitionStyle.RAW)
         {
           reason = ReasonNotAllowed.CannotBootFromRawDisk;
           return false;
