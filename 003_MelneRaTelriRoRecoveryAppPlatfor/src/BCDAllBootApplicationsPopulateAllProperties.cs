@@ -198,7 +198,7 @@ namespace MelneRa.TelriRo.RecoveryApp.PlatformAPI.WinMachine
                 // The application type selects which element table maps the property name to a
                 // datatype, display name, format and special values; any type not listed here
                 // falls back to the library element table.
-                if (this.current.ApplicationType == BCDApplicationType.LegacyOSLoader)
+                if (this.current.ApplicationType == BCDApplicationType.NtLoader)
                 {
                     if (!BCDLegacyOSLoaderElements.BCDName2Type.Keys.Contains(name))
                     {

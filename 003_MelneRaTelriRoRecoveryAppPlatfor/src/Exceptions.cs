@@ -144,4 +144,45 @@ namespace MelneRa.TelriRo.RecoveryApp.PlatformAPI.WinMachine
         {
         }
     }
+
+    /// <summary>
+    /// Raised by the launcher when a Windows tool exits with a non-zero code; keeps the command
+    /// and the tool's output so the catcher can tell why it failed.
+    /// </summary>
+    public class ExternalExeException : TelriRoException
+    {
+        private readonly string context;
+        private readonly string exePath;
+        private readonly string args;
+        private readonly int exitCode;
+        private readonly string output;
+
+        public ExternalExeException(string context, string exePath, string args, int exitCode, string output)
+            : base(context + " - " + exePath + " " + args + " failed with exit code " + Convert.ToString(exitCode) + ".")
+        {
+            this.context = context;
+            this.exePath = exePath;
+            this.args = args;
+            this.exitCode = exitCode;
+            this.output = output;
+        }
+
+        public string Context { get { return this.context; } }
+        public string ExePath { get { return this.exePath; } }
+        public string Args { get { return this.args; } }
+        public int ExitCode { get { return this.exitCode; } }
+        public string Output { get { return this.output; } }
+    }
+
+    /// <summary>
+    /// Raised when a folder chosen as an image store holds no usable backup: no profile, no
+    /// protected machine or no volume.
+    /// </summary>
+    public class NoBackupImageException : TelriRoException
+    {
+        public NoBackupImageException(string rootPath)
+            : base("No backup image found in " + rootPath + ".")
+        {
+        }
+    }
 }

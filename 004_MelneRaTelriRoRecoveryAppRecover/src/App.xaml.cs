@@ -193,7 +193,7 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryWizard
                 else
                 {
                     // Cancel button exception type not accounted for. Exit with 2 for exit to command prompt processing by StartNet.cmd, log the error
-                    TelriRoLogger.LogMessage("Error: Unsupported 'Cancel' exception type was {0}. Return to command prompt. Return {0} to StartNet.cmd.", e.Message, (int)RecoveryAppExitOptions.RETURN_TO_COMMAND_PROMPT, LogLevel.Info);
+                    TelriRoLogger.LogMessage("Error: Unsupported 'Cancel' exception type was {0}. Return to command prompt. Return {1} to StartNet.cmd.", e.Message, (int)RecoveryAppExitOptions.RETURN_TO_COMMAND_PROMPT, LogLevel.Info);
                     // Any message that matches no known route falls back to the command prompt.
                     rebootRecovery = (int)RecoveryAppExitOptions.RETURN_TO_COMMAND_PROMPT;
                 }
@@ -472,12 +472,12 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryWizard
 
                     // The uploaded source path is built from the configured log name. The name it
                     // is stored under on the server is the timestamped destFileName.
-                    LogfileStatus = logClient.UploadLogFile((System.IO.Path.GetDirectoryName(Assembly.GetEntryAssembly().Location)) + @"\" + uploadLogFileName + ".log", destFileName, ref uploadStatusResults);
+                    LogfileStatus = logClient.UploadLogFile((System.IO.Path.GetDirectoryName(Assembly.GetEntryAssembly().Location)) + @"\" + uploadLogFileName + ".log", destFileName, out uploadStatusResults);
 
                     Mouse.OverrideCursor = null;
-                    if (LogfileStatus == LogClient.LogFileError.NO_ERROR)
+                    if (LogfileStatus == LogClient.LogFileError.SUCCESS)
                     {
-                        // Only an explicit NO_ERROR skips the save dialog. A failed status or an
+                        // Only an explicit SUCCESS skips the save dialog. A failed status or an
                         // exception during the upload leaves secondAttempt true, so the user is
                         // still asked to save.
                         secondAttempt = false; // The logfile was copied to the server okay. Don't ask the user to save it.

@@ -82,7 +82,8 @@ internal static string LaunchExe(String context, String exepath, String args)
 /// Builds the full path of a file in the Windows system directory, for example
 /// "c:\windows\system32\name.exe". A 32-bit process on 64-bit Windows gets
 /// "c:\windows\sysnative\name.exe" instead. File system redirection would otherwise send its
-/// system32 requests to the 32-bit folder, and the native tool would not be found.
+/// system32 requests to the 32-bit folder, and the native tool would not be found. The appSettings
+/// key SystemDirectory overrides the folder.
 /// </summary>
 internal static String BuildExePath(String exename)
 {
@@ -90,6 +91,14 @@ internal static String BuildExePath(String exename)
 
     try
     {
+        // The appSettings key SystemDirectory, when set, names the folder of the tools instead;
+        // a relative folder is taken from the application's base directory.
+        String systemDirectory = System.Configuration.ConfigurationManager.AppSettings["SystemDirectory"];
+        if (!String.IsNullOrEmpty(systemDirectory))
+        {
+            return Path.Combine(Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, systemDirectory)), exename);
+        }
+
         String separator = "\\";
         String expectedFolderName = "system32";
         String actualFolderName = "sysnative";
@@ -233,7 +242,6 @@ internal static void PopulateProtectedMachines(IImageProfile profile, DirectoryI
 
     try
     {
-        String pathSeparator = "\\";
         String fileName = "Partitions.xml";
         String vaultElementName = "vault";
         String hostElementName = "host";
@@ -289,11 +297,7 @@ internal static void PopulateProtectedMachines(IImageProfile profile, DirectoryI
             logger.LogDebugMessage(logMessage.ToString());
 
             StringBuilder builder = new StringBuilder();
-            builder.Append(subFolderInfo.FullName);
-            // The separator is appended only when FullName lacks one, so a root-level folder does
-            // not produce a doubled backslash.
-            if (!subFolderInfo.FullName.EndsWith(pathSeparator)) builder.Append(pathSeparator);
-            builder.Append(fileName);
+            builder.Append(Path.Combine(subFolderInfo.FullName, fileName));
 
             String partitionsMetadataFile = builder.ToString();
             // A machine folder without the metadata file is an error, not a skip. One stray folder
@@ -445,11 +449,11 @@ internal static void PopulateProtectedMachines(IImageProfile profile, DirectoryI
                                                         // boot mode.
                                                         if (osBootModeValue.ToLower() == osBootModeUEFI.ToLower())
                                                         {
-                                                            pm.Firmware = Firmware.uefi;
+                                                            pm.Firmware = Firmware.UEFI;
                                                         }
                                                         else if (osBootModeValue.ToLower() == osBootModeBIOS.ToLower())
                                                         {
-                                                            pm.Firmware = Firmware.bios;
+                                                            pm.Firmware = Firmware.BIOS;
                                                         }
                                                         else
                                                         {
@@ -599,11 +603,8 @@ internal static void PopulateImageFile(ImageVolume imageVolume, DirectoryInfo vo
     {
         // The image file is named exactly "Volume", with no extension.
         String fileName = "Volume";
-        String pathSeparator = "\\";
         StringBuilder builder = new StringBuilder();
-        builder.Append(volumeInfo.FullName);
-        if (!volumeInfo.FullName.EndsWith(pathSeparator)) builder.Append(pathSeparator);
-        builder.Append(fileName);
+        builder.Append(Path.Combine(volumeInfo.FullName, fileName));
         String imagePath = builder.ToString();
 
         logMessage.Clear();
@@ -630,9 +631,7 @@ internal static void PopulateImageFile(ImageVolume imageVolume, DirectoryInfo vo
 
         fileName = "info.xml";
         builder.Clear();
-        builder.Append(volumeInfo.FullName);
-        if (!volumeInfo.FullName.EndsWith(pathSeparator)) builder.Append(pathSeparator);
-        builder.Append(fileName);
+        builder.Append(Path.Combine(volumeInfo.FullName, fileName));
         String infoMetadataPath = builder.ToString();
 
         logMessage.Clear();

@@ -95,110 +95,110 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryLibrary
             switch (rna)
             {
 
-                case ReasonNotAllowed.BOOT_VOLUME_INCOMPATIBLE_PARTITION_STYLE:
+                case ReasonNotAllowed.BootVolumeFirmwarePartitionStyleConflict:
                     returnstring = "There is a conflict in the Boot-Volume firmware partition style. Mapped Image is not compatable with destination.\n";
                     break;
 
-                case ReasonNotAllowed.CANNOT_BOOT_FROM_RAW_DISK:
+                case ReasonNotAllowed.CannotBootFromRawDisk:
                     returnstring = "Cannot boot from a Raw disk.\n";
                     break;
 
-                case ReasonNotAllowed.CANNOT_REMOVE_EXISTING_BOOTMANAGER:
+                case ReasonNotAllowed.CannotRemoveExistingBootManager:
                     returnstring = "Cannot remove existing BootManager\n";
                     break;
 
-                case ReasonNotAllowed.CONFLICT_DRIVE_LETTER:
+                case ReasonNotAllowed.DriveLetterConflictNoAvailableLetter:
                     returnstring = "Drive letter conflict or no Available driver letters\n";
                     break;
 
-                case ReasonNotAllowed.FIRMWARE_NOT_RECOGNIZED:
+                case ReasonNotAllowed.FirmwareNotRecognized:
                     returnstring = "Firmware not recognized\n";
                     break;
 
-                case ReasonNotAllowed.INSUFFICIENT_DISK_SPACE:
+                case ReasonNotAllowed.InsufficientFreeSpaceOnDisk:
                     returnstring = "Insufficient free space on disk\n";
                     break;
 
-                case ReasonNotAllowed.INSUFFICIENT_DISK_SPACE_AT_OFFSET:
+                case ReasonNotAllowed.InsufficientFreeSpaceOnDiskAtRequestedOffset:
                     returnstring = "Insufficient free space on disk at requested offset\n";
                     break;
 
-                case ReasonNotAllowed.NON_DELETABLE_EFI_VOLUME:
+                case ReasonNotAllowed.NonDeletableVolumeEFI:
                     returnstring = "Non-deletable EFI volume\n";
                     break;
 
-                case ReasonNotAllowed.NON_DELETABLE_MSR_VOLUME:
+                case ReasonNotAllowed.NonDeletableVolumeMSR:
                     returnstring = "Non-deletable MSR volume\n";
                     break;
 
-                case ReasonNotAllowed.NON_DELETABLE_MY_COMPUTER_VOLUME:
+                case ReasonNotAllowed.NonDeletableVolumeProtectiveMBR:
                     returnstring = "Non-deletable protective-MBR volume\n";
                     break;
 
-                case ReasonNotAllowed.NON_DELETABLE_RECOVERY_VOLUME:
+                case ReasonNotAllowed.NonDeleteableVolumeGPTRequiredAttributeSet:
                     returnstring = "Non-deletable GPT volume with required attribute set\n";
                     break;
 
 
-                case ReasonNotAllowed.NON_DELETABLE_LDM_VOLUME:
+                case ReasonNotAllowed.NonDeleteableVolumeLDM:
                     returnstring = "Non-deletable LDM volume\n";
                     break;
 
-                case ReasonNotAllowed.NON_DELETABLE_OEM_VOLUME:
+                case ReasonNotAllowed.NonDeleteableVolumeOEM:
                     returnstring = "Non-deletable OEM volume\n";
                     break;
 
-                case ReasonNotAllowed.NONE:
+                case ReasonNotAllowed.None:
                     returnstring = "No errors detected\n";
                     break;
 
-                case ReasonNotAllowed.NO_OSLOADER_AVAILABLE:
+                case ReasonNotAllowed.NoOSLoaderPresent:
                     returnstring = "No OS Loader present on any disks\n";
                     break;
 
-                case ReasonNotAllowed.NO_OSLOADER_SET_ON_BOOT:
+                case ReasonNotAllowed.NoOSLoadersSelectedForBooting:
                     returnstring = "No OS Loader selected for botting on any disks\n";
                     break;
 
-                case ReasonNotAllowed.NO_SYSTEM_VOLUME:
+                case ReasonNotAllowed.NoSystemVolumeFound:
                     returnstring = "No system volume found\n";
                     break;
 
-                case ReasonNotAllowed.NULL_TARGET:
+                case ReasonNotAllowed.NullTarget:
                     returnstring = "null target detected. Mapped Image is not compatable with destination.\n";
                     break;
 
-                case ReasonNotAllowed.PARENT_FAILURE:
+                case ReasonNotAllowed.PriorTaskStepFailure:
                     returnstring = "A failure was detected in a prior step. Subsequent steps are non-deterministic.\n";
                     break;
 
-                case ReasonNotAllowed.RAW_DISK_NOT_SUPPORTED:
+                case ReasonNotAllowed.RestoreNotSupportedToUninitializedDisk:
                     returnstring = "Restore not supported on an uninitialized disk\n";
                     break;
 
-                case ReasonNotAllowed.REMOVABLE_MEDIA_NOT_SUPPORTED:
+                case ReasonNotAllowed.RestoreOnlySupportedForFixedMedia:
                     // This is the only message in the method without a trailing newline. Callers
                     // that concatenate results will run the next message onto this line.
                     returnstring = "Restore not supported non-fixed media disks";
                     break;
 
-                case ReasonNotAllowed.RESTORE_FOR_NON_EXISTING_PARTITIONS_NOT_SUPPORTED:
+                case ReasonNotAllowed.RestoreOnlySupportedOnExistingVolumeForDynamicDisk:
                     returnstring = "Restore only supported on an existing volume for a dynamic disk\n";
                     break;
 
-                case ReasonNotAllowed.SUBTASK_NOT_ALLOWED:
+                case ReasonNotAllowed.SubtaskNotAllowed:
                     returnstring = "This sub-task violates internal mapping rules; further detail may be provided below (or above)\n";
                     break;
 
-                case ReasonNotAllowed.SYSTEM_DISK_NOT_SUPPORTED:
+                case ReasonNotAllowed.SystemVolumeRestoreNotSupported:
                     returnstring = "Restoring to a system volume is not supported\n";
                     break;
 
-                case ReasonNotAllowed.TARGET_NOT_EMPTY:
+                case ReasonNotAllowed.TargetNotEmpty:
                     returnstring = "Target partition/volume is not empty\n";
                     break;
 
-                case ReasonNotAllowed.TARGET_TOO_SMALL:
+                case ReasonNotAllowed.VolumeLargerThanTarget:
                     returnstring = "The destination is smaller than what the volume in the source image requires. Try increasing space in the destination.\n";
                     break;
             
@@ -216,27 +216,27 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryLibrary
             // change without cvhanging this function
             switch (rcf)
             {
-                case ReasonCommitFailed.ACTIVE_VOLUME_NOT_SUPPORTED:
+                case ReasonCommitFailed.COMError:
                     returnstring = "A COM error has occurred. This error should be reported along with a copy of your log file.\n";
                     break;
 
-                case ReasonCommitFailed.EXTERNAL_ERROR:
+                case ReasonCommitFailed.GeneralSystemError:
                     returnstring = "A general system-error has occurred. This general error should be reported along with a copy of your log file.\n";
                     break;
-                case ReasonCommitFailed.INTERNAL_ERROR:
+                case ReasonCommitFailed.GeneralVLError:
                     returnstring = "A general internal-error has occurred. This internal error should be reported along with a copy of your log file.\n";
                     break;
 
-                case ReasonCommitFailed.INVALID_TASK_STATE_TO_PROCESS:
+                case ReasonCommitFailed.ImproperlyConfiguredTask:
                     returnstring = "An inproperly configured task was submitted for commit. This internal error should be reported along with a copy of your log file.\n";
                     break;
-                case ReasonCommitFailed.NOT_IMPLEMENTED:
+                case ReasonCommitFailed.NotImplemented:
                     returnstring = "An un-implemented property or method was accessed. This internal error should be reported along with a copy of your log file.\n";
                     break;
-                case ReasonCommitFailed.UNKNOWN:
+                case ReasonCommitFailed.Unknown:
                     returnstring = "An unknown error has occurred. This critical error should be reported along with a copy of your log file.\n";
                     break;
-                case ReasonCommitFailed.WIN32_COMMIT:
+                case ReasonCommitFailed.Win32Error:
                     returnstring = "A Win32 error has occurred. This critical error should be reported along with a copy of your log file.\n";
                     break;
 
@@ -254,31 +254,31 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryLibrary
             // change without cvhanging this function
             switch (rnc)
             {
-                case ReasonNeedsConfirmation.BOOT_SEQUENCE_CHANGED:
+                case ReasonNeedsConfirmation.BootSequenceChange:
                     returnstring = "The Boot sequence (and potentially drive letters) will change \n";
                     break;
 
-                case ReasonNeedsConfirmation.DESTRUCTIVE_CHANGES:
+                case ReasonNeedsConfirmation.DestructiveChange:
                     returnstring = "The requested change is destructive in nature. Any existing information on the destination partition/volume may be lost.\n";
                     break;
-                case ReasonNeedsConfirmation.EXPLORER_VIEWS_CHANGED:
+                case ReasonNeedsConfirmation.DriveLetterChangeOrphanMountPoint:
                     returnstring = "The pending drive letter change will orphan existing mount points\n";
                     break;
-                case ReasonNeedsConfirmation.SOURCE_DEST_CONFLICT:
+                case ReasonNeedsConfirmation.DriveLetterConflict:
                     returnstring = "The requested mapping creates a drive letter confict; drive letters will change as a result of this mapping\n";
                     break;
-                case ReasonNeedsConfirmation.NONE:
+                case ReasonNeedsConfirmation.None:
                     returnstring = "No confirmation is required\n";
                     break;
 
-                case ReasonNeedsConfirmation.OS_CHANGED:
+                case ReasonNeedsConfirmation.NonWindowsOSPartition:
                     returnstring = "The resulting mapping will create a non-Windows OS partition\n";
                     break;
-                case ReasonNeedsConfirmation.SUBTASK_NEEDS_COMMIT:
+                case ReasonNeedsConfirmation.SubtaskNeedsConfirmation:
                     returnstring = "There are sub-tasks requiring confirmation. Look above or below for further details\n";
                     break;
 
-                case ReasonNeedsConfirmation.WINRE_ADDED:
+                case ReasonNeedsConfirmation.WindowsREPartition:
                     returnstring = "A Windows RE partition will be created on the destination segment\n";
                     break;
 
@@ -624,8 +624,9 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryLibrary
             try
             {
                 // Dispatch compares the full runtime type name as a string. Only these exact types
-                // match. A subclass or a renamed or moved type falls to the final "Unsupported
-                // Task" branch, so update these strings when a task type is renamed or moved.
+                // match (the new-partition branch also takes its GPT and MBR subclasses). A renamed
+                // or moved type falls to the final "Unsupported Task" branch, so update these
+                // strings when a task type is renamed or moved.
                 if (taskitem.GetType().ToString() == "MelneRa.TelriRo.RecoveryApp.Tasks.TaskApplyImageVolumeToDisk")
                 {
                     TaskApplyImageVolumeToDisk theTask = (taskitem as TaskApplyImageVolumeToDisk);
@@ -734,7 +735,7 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryLibrary
                     // appType stays Unknown when there is no current boot manager application. In
                     // that case the app block is skipped and alias, id, label and path all print
                     // as empty strings.
-                    BCDApplicationType appType = BCDApplicationType.Unknown;
+                    BCDApplicationType appType = BCDApplicationType.None;
                     if (theTask.Target.BootManager.Current != null)
                     {
                         appType = theTask.Target.BootManager.Current.ApplicationType;
@@ -748,9 +749,9 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryLibrary
                     // The cast below depends on ApplicationType agreeing with the concrete class.
                     // If they disagree, app is null and the outer catch turns the whole task into
                     // an "ExErr" line.
-                    if (appType != BCDApplicationType.Unknown)
+                    if (appType != BCDApplicationType.None)
                     {
-                        if (appType == BCDApplicationType.BootMgr)
+                        if (appType == BCDApplicationType.BootManager)
                         {
                             BCDBootManagerApplication app = theTask.Target.BootManager.Current as BCDBootManagerApplication;
                             alias = app.Alias;
@@ -758,7 +759,7 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryLibrary
                             appId = app.Id.ToString();
                             appLabel = app.FriendlyName;
                         }
-                        else if (appType == BCDApplicationType.FwBootMgr)
+                        else if (appType == BCDApplicationType.FirmwareBootManager)
                         {
                             BCDFirmwareBootManagerApplication app = theTask.Target.BootManager.Current as BCDFirmwareBootManagerApplication;
                             alias = app.Alias;
@@ -766,7 +767,7 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryLibrary
                             appId = app.Id.ToString();
                             appLabel = app.FriendlyName;
                         }
-                        else if (appType == BCDApplicationType.MemDiag)
+                        else if (appType == BCDApplicationType.MemoryDiagnostics)
                         {
                             BCDMemoryDiagnosticsApplication app = theTask.Target.BootManager.Current as BCDMemoryDiagnosticsApplication;
                             alias = app.Alias;
@@ -775,7 +776,7 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryLibrary
                             appLabel = app.FriendlyName;
                         }
 
-                        else if (appType == BCDApplicationType.NTLoader)
+                        else if (appType == BCDApplicationType.NtLoader)
                         {
                             BCDLegacyOSLoaderApplication app = theTask.Target.BootManager.Current as BCDLegacyOSLoaderApplication;
                             alias = app.Alias;
@@ -783,7 +784,7 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryLibrary
                             appId = app.Id.ToString();
                             appLabel = app.FriendlyName;
                         }
-                        else if (appType == BCDApplicationType.OsLdr)
+                        else if (appType == BCDApplicationType.OSLoader)
                         {
                             BCDOSLoaderApplication app = theTask.Target.BootManager.Current as BCDOSLoaderApplication;
                             alias = app.Alias;
@@ -791,7 +792,7 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryLibrary
                             appId = app.Id.ToString();
                             appLabel = app.FriendlyName;
                         }
-                        else if (appType == BCDApplicationType.ResLdr)
+                        else if (appType == BCDApplicationType.Resume)
                         {
                             BCDResumeApplication app = theTask.Target.BootManager.Current as BCDResumeApplication;
                             alias = app.Alias;
@@ -823,7 +824,7 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryLibrary
    
                     // Same lookup as the boot-manager case: no current application leaves every
                     // field empty.
-                    BCDApplicationType appType = BCDApplicationType.Unknown;
+                    BCDApplicationType appType = BCDApplicationType.None;
                     if (theTask.Target.BootManager.Current != null)
                     {
                         appType = theTask.Target.BootManager.Current.ApplicationType;
@@ -833,9 +834,9 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryLibrary
                     String appLabel = "";
                     String appPath = "";
                     
-                    if (appType != BCDApplicationType.Unknown)
+                    if (appType != BCDApplicationType.None)
                     {
-                        if (appType == BCDApplicationType.BootMgr)
+                        if (appType == BCDApplicationType.BootManager)
                         {
                             BCDBootManagerApplication app = theTask.Target.BootManager.Current as BCDBootManagerApplication;
                             alias = app.Alias;
@@ -843,7 +844,7 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryLibrary
                             appId = app.Id.ToString();
                             appLabel = app.FriendlyName;
                         }
-                        else if (appType == BCDApplicationType.FwBootMgr)
+                        else if (appType == BCDApplicationType.FirmwareBootManager)
                         {
                             BCDFirmwareBootManagerApplication app = theTask.Target.BootManager.Current as BCDFirmwareBootManagerApplication;
                             alias = app.Alias;
@@ -851,7 +852,7 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryLibrary
                             appId = app.Id.ToString();
                             appLabel = app.FriendlyName;
                         }
-                        else if (appType == BCDApplicationType.MemDiag)
+                        else if (appType == BCDApplicationType.MemoryDiagnostics)
                         {
                             BCDMemoryDiagnosticsApplication app = theTask.Target.BootManager.Current as BCDMemoryDiagnosticsApplication;
                             alias = app.Alias;
@@ -859,7 +860,7 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryLibrary
                             appId = app.Id.ToString();
                             appLabel = app.FriendlyName;
                         }
-                        else if (appType == BCDApplicationType.NTLoader)
+                        else if (appType == BCDApplicationType.NtLoader)
                         {
                             BCDLegacyOSLoaderApplication app = theTask.Target.BootManager.Current as BCDLegacyOSLoaderApplication;
                             alias = app.Alias;
@@ -867,7 +868,7 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryLibrary
                             appId = app.Id.ToString();
                             appLabel = app.FriendlyName;
                         }
-                        else if (appType == BCDApplicationType.OsLdr)
+                        else if (appType == BCDApplicationType.OSLoader)
                         {
                             BCDOSLoaderApplication app = theTask.Target.BootManager.Current as BCDOSLoaderApplication;
                             alias = app.Alias;
@@ -875,7 +876,7 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryLibrary
                             appId = app.Id.ToString();
                             appLabel = app.FriendlyName;
                         }
-                        else if (appType == BCDApplicationType.ResLdr)
+                        else if (appType == BCDApplicationType.Resume)
                         {
                             BCDResumeApplication app = theTask.Target.BootManager.Current as BCDResumeApplication;
                             alias = app.Alias;
@@ -892,7 +893,7 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryLibrary
                     returnlist.Add(  String.Format("Creating new BCD Boot Entry {0} at alias {1} with id {2} with the path {3}", appLabel, alias, appId, appPath));
 
                 }
-                else if(taskitem.GetType().ToString() == "MelneRa.TelriRo.RecoveryApp.Tasks.TaskCreateNewPartitionOnDisk")
+                else if(taskitem is TaskCreateNewPartitionOnDisk) // also its GPT and MBR subclasses, the ones the task tree creates
                 {
                     TaskCreateNewPartitionOnDisk theTask =(taskitem as TaskCreateNewPartitionOnDisk);
 

@@ -234,7 +234,7 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryLibrary
 				// Only the newest task can be undone. The entry leaves the list only when Undo
 				// reports Deleted. Any other state keeps it there, and null is returned.
 				TaskState stateResult = _taskList[_taskList.Count-1].TaskElement.Undo();
-                if (stateResult == TaskState.Deleted)
+                if (stateResult == TaskState.Undone)
                 {
                     retval = _taskList[_taskList.Count - 1].BorderObject;
                     
@@ -276,7 +276,7 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryLibrary
                     // state comes back as Deleted, and otherwise it stays queued.
                     TaskState stateResult = itemToRemove.Undo();
                  
-                    if (stateResult == TaskState.Deleted)
+                    if (stateResult == TaskState.Undone)
                     {
                         _taskList.Remove(_taskList[i]);
                     } 
@@ -654,7 +654,7 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryLibrary
                 logger.LogMessage("UI: Attempting to send the log file to the log file server. If this is successful and you're reading the server file, this will be the last entry.");
                 Thread.Sleep(250);
                 LogFileClient.LogClient lc = new LogFileClient.LogClient();
-                LogClient.LogFileError lfErr = LogClient.LogFileError.Failure;
+                LogClient.LogFileError lfErr = LogClient.LogFileError.ERROR;
                 string logFileErrMsg = "";
 
                 Mouse.OverrideCursor = Cursors.Wait;
@@ -665,7 +665,7 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryLibrary
                 logger.LogMessage(string.Format("UI: Send Log File to Server result is {0};  error msg = '{1}'", lfErr.ToString(), logFileErrMsg));
                 Mouse.OverrideCursor = null;
 
-                if (lfErr == LogClient.LogFileError.Success)
+                if (lfErr == LogClient.LogFileError.SUCCESS)
                 {
                     storeOnRecoveryMachineECB = false;
                     logger.LogMessage("UI: Successfully sent the log file to the log file server.");

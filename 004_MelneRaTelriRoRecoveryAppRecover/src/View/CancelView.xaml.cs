@@ -45,19 +45,19 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryWizard.View
 				case CancelView.RadioButtonSelection.Reboot:
 			    {
 					this.logger.LogMessage("Cancel button was clicked. User selected to Reboot the machine.", LogLevel.Info);
-					uICancelButtonException = new UICancelButtonException(RecoveryAppExitOptions.Rebooted.ToString());
+					uICancelButtonException = new UICancelButtonException(RecoveryAppExitOptions.REBOOT_MACHINE.ToString());
 					break;
 				}
 				case CancelView.RadioButtonSelection.Restart:
 			    {
 					this.logger.LogMessage("Cancel button was clicked. User selected to Restart the Recovery Application.", LogLevel.Info);
-					uICancelButtonException = new UICancelButtonException(RecoveryAppExitOptions.Restarted.ToString());
+					uICancelButtonException = new UICancelButtonException(RecoveryAppExitOptions.EXIT_AND_RESTART_RECOVERY_APP.ToString());
 					break;
 				}
 				case CancelView.RadioButtonSelection.Exit:
 			    {
 					this.logger.LogMessage("Cancel button was clicked. User selected to exit to the command prompt.", LogLevel.Info);
-					uICancelButtonException = new UICancelButtonException(RecoveryAppExitOptions.Exit.ToString());
+					uICancelButtonException = new UICancelButtonException(RecoveryAppExitOptions.RETURN_TO_COMMAND_PROMPT.ToString());
 					break;
 				}
 				default:

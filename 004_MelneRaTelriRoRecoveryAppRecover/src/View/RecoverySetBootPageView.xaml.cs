@@ -5,11 +5,9 @@ using System;
 using System.Linq;
 using MelneRa.Logger;
 using MelneRa.TelriRo.RecoveryApp.PlatformModel;
-using MelneRa.TelriRo.RecoveryApp.RecoveryMgr;
 using MelneRa.TelriRo.RecoveryApp.RecoveryWizard.ViewModel;
 using MelneRa.TelriRo.RecoveryApp.RecoveryLibrary;
 using MelneRa.TelriRo.RecoveryApp.Tasks;
-using MelneRa.TelriRo.RecoveryApp.Tasks.Implementation.OfflineTasks;
 
 namespace MelneRa.TelriRo.RecoveryApp.RecoveryWizard.View
 {

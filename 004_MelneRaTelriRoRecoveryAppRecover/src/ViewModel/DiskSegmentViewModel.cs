@@ -165,7 +165,7 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryWizard.ViewModel
 					logMsg += ( "   SEGMENT INFO: Part Num: " + _partitionNumber + ", Part Style: " + _partitionStyle );
 					// GPT details are filled only when the partition object implements
 					// IPartitionGPT. Otherwise the ID stays Guid.Empty and the strings stay empty.
-					if (_diskRef.PartitionStyle == PartitionStyle.GUIDPartitionTable)
+					if (_diskRef.PartitionStyle == PartitionStyle.GPT)
 					{
 						IPartitionGPT gptobj = segment.Partition as IPartitionGPT;
 						if (gptobj != null)
@@ -179,7 +179,7 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryWizard.ViewModel
 							_bootAttributes = Helpers.GetGPTAttrsString(gptAttrs);
 						}
 					}
-					else if (_diskRef.PartitionStyle == PartitionStyle.MasterBootRecord)
+					else if (_diskRef.PartitionStyle == PartitionStyle.MBR)
 					{
 						IPartitionMBR mbrObj = segment.Partition as IPartitionMBR;
 						if(mbrObj != null)
@@ -276,51 +276,51 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryWizard.ViewModel
 									}
 								}
 								// Get application Type and add to the partition attribute String
-								if (tempApp.ApplicationType == BCDApplicationType.BCD_APPLICATION_TYPE_WINDOWS_BOOT_MGR)
+								if (tempApp.ApplicationType == BCDApplicationType.BootManager)
 								{
 									BCDBootManagerApplication mbrBootMgrObj = tempApp as BCDBootManagerApplication;
 									// Each application adds one label in the order returned,
 									// duplicates kept. Two OS loaders give "OS, OS".
 									_partitionAttributes += (_partitionAttributes.Length > 0 ? ", " : "") + "MBR Boot Manager";
 								}
-								else if (tempApp.ApplicationType == BCDApplicationType.BCD_APPLICATION_TYPE_BOOT_SECTOR)
+								else if (tempApp.ApplicationType == BCDApplicationType.BootSector)
 								{
 									BCDBootManagerApplication mbrBootObj = tempApp as BCDBootManagerApplication;
 									_partitionAttributes += (_partitionAttributes.Length > 0 ? ", " : "") + "MBR Boot";
 								}
-								else if (tempApp.ApplicationType == BCDApplicationType.BCD_APPLICATION_TYPE_FIRMWARE_BOOT_MGR)
+								else if (tempApp.ApplicationType == BCDApplicationType.FirmwareBootManager)
 								{
 									BCDFirmwareBootManagerApplication eufiBootObj = tempApp as BCDFirmwareBootManagerApplication;
 									_partitionAttributes += (_partitionAttributes.Length > 0 ? ", " : "") + "EUFI Boot";
 								}
-								else if (tempApp.ApplicationType == BCDApplicationType.BCD_APPLICATION_TYPE_MEMORY_TESTER)
+								else if (tempApp.ApplicationType == BCDApplicationType.MemoryDiagnostics)
 								{
 									BCDMemoryDiagnosticsApplication bcdMemDiagObj = tempApp as BCDMemoryDiagnosticsApplication;
 									_partitionAttributes += (_partitionAttributes.Length > 0 ? ", " : "") + "Memory Diagnostics";
 								}
-								else if (tempApp.ApplicationType == BCDApplicationType.BCD_APPLICATION_TYPE_NTLDR)
+								else if (tempApp.ApplicationType == BCDApplicationType.NtLoader)
 								{
 									_partitionAttributes += (_partitionAttributes.Length > 0 ? ", " : "") + "None";
 								}
-								else if (tempApp.ApplicationType == BCDApplicationType.BCD_APPLICATION_TYPE_OS_WINNT)
+								else if (tempApp.ApplicationType == BCDApplicationType.NtLoader)
 								{
 									BCDOSLoaderApplication bcdWINNTObj = tempApp as BCDOSLoaderApplication;
 									_partitionAttributes += (_partitionAttributes.Length > 0 ? ", " : "") + "Win NT";
 								}
-								else if (tempApp.ApplicationType == BCDApplicationType.BCD_APPLICATION_TYPE_OS_WIN)
+								else if (tempApp.ApplicationType == BCDApplicationType.OSLoader)
 								{
 									BCDOSLoaderApplication bcdWINObj = tempApp as BCDOSLoaderApplication;
 									_partitionAttributes += (_partitionAttributes.Length > 0 ? ", " : "") + "OS";
 								}
-								else if (tempApp.ApplicationType == BCDApplicationType.BCD_APPLICATION_TYPE_HIBERNATE_RESUME)
+								else if (tempApp.ApplicationType == BCDApplicationType.Resume)
 								{
 									_partitionAttributes += (_partitionAttributes.Length > 0 ? ", " : "") + "Hybernate Resume";
 								}
-								else if (tempApp.ApplicationType == BCDApplicationType.BCD_APPLICATION_TYPE_SETUPLDR)
+								else if (tempApp.ApplicationType == BCDApplicationType.SetupLoader)
 								{
 									_partitionAttributes += (_partitionAttributes.Length > 0 ? ", " : "") + "Setup";
 								}
-								else if (tempApp.ApplicationType == BCDApplicationType.BCD_APPLICATION_TYPE_WINDOWS_STARTUP)
+								else if (tempApp.ApplicationType == BCDApplicationType.Startup)
 								{
 									_partitionAttributes += (_partitionAttributes.Length > 0 ? ", " : "") + "Startup";
 								}
@@ -471,7 +471,7 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryWizard.ViewModel
 			{
 				// Only the red state refuses a drop. Every other state, including the default,
 				// accepts.
-				if (_currentState == Cellstate.Cell_Red)
+				if (_currentState == Cellstate.NotAllowed)
 					return false;
 
 				return true;
@@ -483,7 +483,7 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryWizard.ViewModel
 			get
 			{
 				//Red - no drop
-				if (_currentState == Cellstate.Cell_Red)
+				if (_currentState == Cellstate.NotAllowed)
 				{
 					if (_isSelected)
 					{
@@ -500,7 +500,7 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryWizard.ViewModel
 							return _redbckgrnd;
 					}
 				}
-				if (_currentState == Cellstate.Cell_Green)
+				if (_currentState == Cellstate.Ready)
 				{
 					//Green - can drop
 					if (_isSelected)
@@ -518,7 +518,7 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryWizard.ViewModel
 							return _greenbckgrnd;
 					}
 				}
-				if (_currentState == Cellstate.Cell_Yellow)
+				if (_currentState == Cellstate.NeedsConfirmation)
 				{
 					//Yellow - has been selected but not dropped
 					if (_isSelected)

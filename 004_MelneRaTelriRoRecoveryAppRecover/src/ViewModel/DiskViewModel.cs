@@ -76,7 +76,7 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryWizard.ViewModel
             }
             else
             {
-                _diskType = PartitionStyle.Unknown;
+                _diskType = PartitionStyle.RAW;
                 _sizeBytes = 0;
                 _mbrSigniture = 0;
             }
@@ -149,15 +149,15 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryWizard.ViewModel
         {
             get
             {
-                if (_mediaType == PlatformModel.MediaType.Fixed)
+                if (_mediaType == PlatformModel.MediaType.FixedMedia)
                 {
                     return "Fixed";
                 }
-                else if (_mediaType == PlatformModel.MediaType.Removable)
+                else if (_mediaType == PlatformModel.MediaType.RemoveableMedia)
                 {
                     return "Removable";
                 }
-                else if (_mediaType == PlatformModel.MediaType.Floppy)
+                else if (_mediaType == PlatformModel.MediaType.FloppyDisk)
                 {
                     return "Floppy Disk";
                 }

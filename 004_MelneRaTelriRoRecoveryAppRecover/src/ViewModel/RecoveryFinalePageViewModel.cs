@@ -146,9 +146,9 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryWizard.ViewModel
         internal override bool CanMoveToNextPageProceed()
         {         
             // This is our last chance to call the log file client
-            _recovery.SaveLogFileSomewhere(AppExitRoute.RECOVERY_COMPLETE);
-            // This always returns true, so each call saves the log with the RECOVERY_COMPLETE
-            // route before the page is left.
+            _recovery.SaveLogFileSomewhere(AppExitRoute.Finished);
+            // This always returns true, so each call saves the log with the Finished route
+            // before the page is left.
             return true;
         }
 

@@ -265,7 +265,7 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryWizard.ViewModel
                 OnPropertyChanged("BackupFolderPath");
 
                 // User selected a valid path! Create an image store, verify it, and move on!
-                PlatformAPI api = new PlatformAPI();
+                PlatformAPI.WinMachine.PlatformAPI api = new PlatformAPI.WinMachine.PlatformAPI();
                 bool firstTimeThroughWhile = true;
                 System.IO.DirectoryInfo d = new DirectoryInfo(backupFolderName);
                 // Never assigned a value, so every message below uses backupFolderName.

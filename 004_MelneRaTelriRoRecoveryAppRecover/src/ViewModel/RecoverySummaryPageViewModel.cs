@@ -565,11 +565,11 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryWizard.ViewModel
             {
                 // create a platformAPI object; this object will be used in the calls to the 
                 // platformAPI; it is being passed into the tasks we are instructing to commit
-                PlatformAPI api = new PlatformAPI();
+                PlatformAPI.WinMachine.PlatformAPI api = new PlatformAPI.WinMachine.PlatformAPI();
 
                 // Holds the result of the last commit attempt; a task that throws leaves the
                 // previous value in place, but an error is counted in either case.
-                TaskState currentTaskState = TaskState.FAILED; //Task State for the batch of tasks belonging to a given task element
+                TaskState currentTaskState = TaskState.Failed; //Task State for the batch of tasks belonging to a given task element
 
                 foreach (TaskItem task in _recovery.TaskList)
                 {
@@ -601,7 +601,7 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryWizard.ViewModel
                         // below, so the count equals the number of task elements that did not
                         // succeed. The completion message, colours and icons all key off whether
                         // it is zero.
-                        if (currentTaskState == TaskState.FAILED)
+                        if (currentTaskState == TaskState.Failed)
                         {
                             // We have an error to report back on the completion of all tasks
                             _recovery.NumErrors = _recovery.NumErrors + 1;

@@ -190,7 +190,7 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryWizard.ViewModel
             {
                 foreach (TaskItem item in _recovery.TaskList)
                 {
-                    if (_recovery.TaskList[0].Tasktype == VMTaskType.Application)
+                    if (item.Tasktype == VMTaskType.Application)
                     { retVal = true; }
                 }
             }
@@ -453,7 +453,7 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryWizard.ViewModel
 
                 OnPropertyChanged("CanMap");
                 // The selected row changes which segments are mappable, so CanMap is refreshed.
-                OnPropertyChanged("SelectedWim");
+                OnPropertyChanged("SelectedWimVolume");
             }
         }
 
@@ -1819,7 +1819,7 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryWizard.ViewModel
                                             // BorderObject. UndoTask hands it back to DoUndo, and
                                             // BuildVMData reads its DataContext to restore
                                             // MappedImageVolumeVM.
-                                            Recovery.AddTask(seg_dsvm.TryTaskRef, Recovery.Machines, selectedImage.Volume, seg);
+                                            Recovery.AddTask(seg_dsvm.TryTaskRef, Recovery.Machines, selectedImage.Volume, seg, VMTaskType.Application);
                                         }
 
                                         Recovery.logger.LogMessage("UI: AssignImageToVolume(): Task has been added. Reload VM data.", Logger.LogLevel.VERBOSE);

@@ -1,4 +1,3 @@
-using MelneRa.TelriRo.RecoveryApp.RecoveryLibrary.Enums;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -9,10 +8,8 @@ using System.Windows.Media;
 using System.Windows.Forms;
 using System.Windows.Input;
 using System.ComponentModel;
-using MelneRa.TelriRo.RecoveryApp.WinApi;
 using MelneRa.TelriRo.RecoveryApp.RecoveryWizard.Command;
 using System.Configuration;
-using MelneRa.TelriRo.RecoveryApp.PlatformModel.Constants;
 
 namespace MelneRa.TelriRo.RecoveryApp.RecoveryWizard.ViewModel
 {
