@@ -99,12 +99,17 @@ namespace MelneRa.TelriRo.RecoveryApp.PlatformAPI.WinMachine
         }
 
         /// <summary>
-        /// UEFI when the OS loader the machine runs ({current}) loads winload.efi, else BIOS.
+        /// UEFI when the store has a firmware boot manager or the OS loader the machine runs
+        /// ({current}) loads an .efi file, else BIOS.
         /// </summary>
         internal static Firmware ReadFirmware()
         {
-            foreach (BCDSection section in Enumerate(string.Empty, "{current}"))
+            foreach (BCDSection section in Enumerate(string.Empty, "all"))
             {
+                string identifier = section.Identifier;
+                if (identifier == "{fwbootmgr}") return Firmware.UEFI;
+                if (identifier != "{current}") continue;
+
                 foreach (Tuple<string, string> property in section.Properties)
                 {
                     if (property.Item1 == "path" && property.Item2.Trim().EndsWith(".efi", StringComparison.OrdinalIgnoreCase))
@@ -132,9 +137,9 @@ namespace MelneRa.TelriRo.RecoveryApp.PlatformAPI.WinMachine
             StringBuilder args = new StringBuilder();
             if (!string.IsNullOrEmpty(filePath))
             {
-                args.Append("/store \"");
-                args.Append(filePath);
-                args.Append("\" ");
+                args.Append("/store ");
+                args.Append(BootAPI.Quote(filePath));
+                args.Append(" ");
             }
             args.Append("/enum ");
             args.Append(what);
@@ -296,8 +301,8 @@ namespace MelneRa.TelriRo.RecoveryApp.PlatformAPI.WinMachine
 
         /// <summary>
         /// Turns the bcdedit text of one property into an element of the given format. Returns
-        /// null when an object reference cannot be resolved; throws BCDStoreElementParseFailed when
-        /// the text does not fit the format.
+        /// null when an object reference or a device cannot be resolved; throws
+        /// BCDStoreElementParseFailed when the text does not fit the format.
         /// </summary>
         internal static IBCDElement BuildElementFor(
             IBCDStore store,
@@ -346,20 +351,23 @@ namespace MelneRa.TelriRo.RecoveryApp.PlatformAPI.WinMachine
 
                     case BCDElementFormat.ObjectList:
                         {
+                            // Entries the model has no object for (firmware applications in the
+                            // firmware boot manager's list) are left out of the list.
                             BCDObjectListElement element = new BCDObjectListElement(store, datatype, friendlyName);
                             foreach (string token in value.Split(new char[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries))
                             {
                                 IBCDObject reference = FindObject(token, applications, inheriteds, devices);
-                                if (reference == null) return null;
-                                element.AddObject(reference);
+                                if (reference != null) element.AddObject(reference);
                             }
-                            return element;
+                            return (element.Value.Length > 0) ? element : null;
                         }
 
                     case BCDElementFormat.Device:
                         {
+                            // bcdedit shows "unknown" for a device it cannot place (a disk that is
+                            // gone); such an element is skipped like an unresolved reference.
                             IBCDDevice device = BuildDeviceFor(store, friendlyName, value, devices);
-                            if (device == null) throw new BCDStoreElementParseFailed(format, value);
+                            if (device == null) return null;
                             return new BCDDeviceElement(store, datatype, friendlyName, device);
                         }
                 }

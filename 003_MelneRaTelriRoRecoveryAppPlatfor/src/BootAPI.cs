@@ -96,9 +96,16 @@ namespace MelneRa.TelriRo.RecoveryApp.PlatformAPI.WinMachine
             return "/store " + Quote(storePath) + " ";
         }
 
-        static string Quote(string value)
+        /// <summary>
+        /// A command-line argument: quoted when it holds blanks or ends with a backslash (as a
+        /// volume root does), with the trailing backslash doubled inside the quotes so it does not
+        /// escape the closing quote.
+        /// </summary>
+        internal static string Quote(string value)
         {
-            return "\"" + value + "\"";
+            if (value.IndexOfAny(new char[] { ' ', '\t' }) < 0 && !value.EndsWith("\\")) return value;
+
+            return "\"" + (value.EndsWith("\\") ? value + "\\" : value) + "\"";
         }
     }
 }

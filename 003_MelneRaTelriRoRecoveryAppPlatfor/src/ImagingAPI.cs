@@ -42,7 +42,7 @@ namespace MelneRa.TelriRo.RecoveryApp.PlatformAPI.WinMachine
                 }
             }
 
-            string args = "/Apply-Image /ImageFile:\"" + wimPath + "\" /Index:" + Convert.ToString(imageIndex) + " /ApplyDir:\"" + applyDir + "\"";
+            string args = "/Apply-Image /ImageFile:" + BootAPI.Quote(wimPath) + " /Index:" + Convert.ToString(imageIndex) + " /ApplyDir:" + BootAPI.Quote(applyDir);
 
             logger.LogDebugMessage("dism " + args);
             Module1.LaunchExe("Applying a backup image.", Module1.BuildExePath("dism.exe"), args);

@@ -252,6 +252,14 @@ internal static void DoCreateNewVolumeOnPartition(ITask task) {
         capi.Initialize();
         IVolume liveVolume = capi.FindVolumeOn(diskNumber, partition.Number);
         capi.TearDown();
+        IPartitionGPT gptPartition = partition as IPartitionGPT;
+        if (liveVolume == null && gptPartition != null && gptPartition.GPTPartitionType == PartitionGPTConstants.GPTPartitionTypeMSR)
+        {
+            // Windows makes no volume on a reserved partition; the model's volume keeps its
+            // temporary names and the format step leaves it alone.
+            logger.LogInfoMessage("No volume on a Microsoft reserved partition - nothing to create.");
+            return;
+        }
         if (liveVolume == null)
         {
             logger.LogErrorMessage("No volume found on the new partition.");
@@ -273,6 +281,27 @@ internal static void DoCreateNewVolumeOnPartition(ITask task) {
 
         task.Machine.UpdateVolumeWin32Path(newVolume.Win32Path, liveVolume.Win32Path);
         newVolume.NTDevice = new NTDevice(liveVolume.NTDevice.Name);
+
+        // The format step leaves system volumes alone, so the volume of a new system partition
+        // gets the file system the firmware boots from here: FAT32 on an EFI system partition,
+        // NTFS on an active MBR partition.
+        IPartitionMBR mbrPartition = partition as IPartitionMBR;
+        String systemFileSystem = null;
+        if (gptPartition != null && gptPartition.GPTPartitionType == PartitionGPTConstants.GPTPartitionTypeSystem)
+        {
+            systemFileSystem = "FAT32";
+        }
+        else if (mbrPartition != null && mbrPartition.IsBootPartition)
+        {
+            systemFileSystem = "NTFS";
+        }
+        if (systemFileSystem != null)
+        {
+            logger.LogInfoMessage("Formatting the new system volume : " + systemFileSystem);
+            capi.Initialize();
+            capi.FormatVolume(liveVolume.NTDevice.Name, String.Empty, systemFileSystem);
+            capi.TearDown();
+        }
 
         logger.LogInfoMessage("Volume created.");
     }
@@ -300,28 +329,42 @@ internal static void DoRemovePartition(ITask task) {
         TaskRemovePartition removeTask = (TaskRemovePartition)task;
         Debug.Assert(removeTask != null);
         IPartition targetPartition = removeTask.Target;
-        if (targetPartition == null || targetPartition.DiskSegment == null || targetPartition.DiskSegment.Disk == null)
+        if (targetPartition == null)
         {
             logger.LogErrorMessage("No target partition found in remove partition request.");
             throw new ImproperlyConfiguredTaskException(task, "No target partition found in remove partition request.");
         }
-        IDisk disk = DiskManagementUtility.FindEquivalentDiskIn(targetPartition.DiskSegment.Disk, task.Machine);
-        if (disk == null)
+
+        VDSAPI capi = new VDSAPI();
+        uint diskNumber;
+        uint partitionNumber = targetPartition.Number;
+        if (targetPartition.DiskSegment != null && targetPartition.DiskSegment.Disk != null)
         {
-            logger.LogErrorMessage("Target disk for remove partition request not found in the platform model.");
-            throw new ImproperlyConfiguredTaskException(task, "Target disk for remove partition request not found in the platform model.");
+            IDisk disk = DiskManagementUtility.FindEquivalentDiskIn(targetPartition.DiskSegment.Disk, task.Machine);
+            if (disk == null)
+            {
+                logger.LogErrorMessage("Target disk for remove partition request not found in the platform model.");
+                throw new ImproperlyConfiguredTaskException(task, "Target disk for remove partition request not found in the platform model.");
+            }
+            diskNumber = disk.Number;
+        }
+        else if (targetPartition.NTDevice == null || String.IsNullOrEmpty(targetPartition.NTDevice.Name) || !capi.FindPartitionNumbers(targetPartition.NTDevice.Name, out diskNumber, out partitionNumber))
+        {
+            // Taken off its disk in the model by the task itself: only its NT device can still
+            // name it on the machine.
+            logger.LogErrorMessage("Target partition for remove partition request not found on the machine.");
+            throw new ImproperlyConfiguredTaskException(task, "Target partition for remove partition request not found on the machine.");
         }
 
         StringBuilder logMessage = new StringBuilder();
         logMessage.Append("Disk : ");
-        logMessage.Append(Convert.ToString(disk.Number));
+        logMessage.Append(Convert.ToString(diskNumber));
         logMessage.Append("  Partition : ");
-        logMessage.Append(Convert.ToString(targetPartition.Number));
+        logMessage.Append(Convert.ToString(partitionNumber));
         logger.LogInfoMessage(logMessage.ToString());
 
-        VDSAPI capi = new VDSAPI();
         capi.Initialize();
-        capi.DeletePartition(disk.Number, targetPartition.Number);
+        capi.DeletePartition(diskNumber, partitionNumber);
         capi.TearDown();
 
         logger.LogInfoMessage("Partition removed.");

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -22,6 +23,8 @@ namespace MelneRa.TelriRo.RecoveryApp.PlatformAPI.WinMachine
 
         static Regex regexDashes = new Regex(@"^\s*-+(\s+-+)*\s*$");
         static Regex regexSize = new Regex(@"^(?<number>[0-9]+)\s*(?<unit>B|KB|MB|GB|TB)$", RegexOptions.IgnoreCase);
+        static Regex regexDiskSelected = new Regex(@"^\s*Disk (?<number>[0-9]+) is now the selected disk\.");
+        static Regex regexPartitionSelected = new Regex(@"^\s*Partition (?<number>[0-9]+) is now the selected partition\.");
         static Regex regexNumbered = new Regex(@"^\s*\*?\s*[A-Za-z]+\s+(?<number>[0-9]+)\s*$");
 
         /// <summary>
@@ -31,6 +34,20 @@ namespace MelneRa.TelriRo.RecoveryApp.PlatformAPI.WinMachine
         {
             internal List<string> Columns = new List<string>();
             internal List<Dictionary<string, string>> Rows = new List<Dictionary<string, string>>();
+        }
+
+        /// <summary>
+        /// A partition as diskpart lists and details it: exact offset, size rounded down to the
+        /// unit it is shown in.
+        /// </summary>
+        class PartitionInfo
+        {
+            internal uint Number;
+            internal ulong Offset;
+            internal ulong Size;
+            internal ulong Unit;
+            internal Dictionary<string, string> Details;
+            internal uint? VolumeNumber;
         }
 
         /// <summary>
@@ -62,15 +79,42 @@ namespace MelneRa.TelriRo.RecoveryApp.PlatformAPI.WinMachine
 
                 // Volume number (diskpart) -> the model volume, for volumes on several partitions.
                 Dictionary<uint, IVolume> volumes = new Dictionary<uint, IVolume>();
+                List<Dictionary<string, string>> diskRows = (diskTable == null) ? new List<Dictionary<string, string>>() : diskTable.Rows;
 
-                foreach (Dictionary<string, string> diskRow in (diskTable == null ? new List<Dictionary<string, string>>() : diskTable.Rows))
+                // One script for the details of every disk, one for those of every partition;
+                // each answer is cut apart at diskpart's selection messages.
+                List<string> script = new List<string>();
+                foreach (Dictionary<string, string> diskRow in diskRows)
+                {
+                    script.Add("select disk " + NumberOf(Cell(diskRow, "Disk ###")));
+                    script.Add("detail disk");
+                    script.Add("list partition");
+                }
+                Dictionary<string, string> diskOutputs = (script.Count == 0) ? new Dictionary<string, string>() : SplitBySelection(RunDiskPart("Reading disk details.", script.ToArray()));
+
+                script.Clear();
+                foreach (Dictionary<string, string> diskRow in diskRows)
+                {
+                    uint diskNumber = NumberOf(Cell(diskRow, "Disk ###"));
+                    DiskPartTable partitionTable = FindTable(ParseTables(OutputFor(diskOutputs, "disk " + diskNumber)), "Partition ###");
+                    if (partitionTable == null || partitionTable.Rows.Count == 0) continue;
+                    script.Add("select disk " + diskNumber);
+                    foreach (Dictionary<string, string> partitionRow in partitionTable.Rows)
+                    {
+                        script.Add("select partition " + NumberOf(Cell(partitionRow, "Partition ###")));
+                        script.Add("detail partition");
+                    }
+                }
+                Dictionary<string, string> partitionOutputs = (script.Count == 0) ? new Dictionary<string, string>() : SplitBySelection(RunDiskPart("Reading partition details.", script.ToArray()));
+
+                foreach (Dictionary<string, string> diskRow in diskRows)
                 {
                     uint diskNumber = NumberOf(Cell(diskRow, "Disk ###"));
                     ulong diskSize = SizeOf(Cell(diskRow, "Size"));
                     bool isGPT = Cell(diskRow, "Gpt").Contains("*");
                     string status = Cell(diskRow, "Status");
 
-                    output = RunDiskPart("Reading disk details.", "select disk " + diskNumber, "detail disk", "list partition");
+                    output = OutputFor(diskOutputs, "disk " + diskNumber);
                     string[] lines = Lines(output);
                     Dictionary<string, string> details = ParseDetails(lines);
                     DiskPartTable partitionTable = FindTable(ParseTables(output), "Partition ###");
@@ -80,7 +124,11 @@ namespace MelneRa.TelriRo.RecoveryApp.PlatformAPI.WinMachine
                     IDisk disk = null;
                     Guid gptDiskId;
                     uint mbrSignature;
-                    if (status.IndexOf("Not Initialized", StringComparison.OrdinalIgnoreCase) >= 0 || string.IsNullOrEmpty(diskId))
+                    // An uninitialized disk shows "Not Initialized", or an all-zero id with no
+                    // partition table entries.
+                    bool noPartitions = partitionTable == null || partitionTable.Rows.Count == 0;
+                    if (status.IndexOf("Not Initialized", StringComparison.OrdinalIgnoreCase) >= 0 || string.IsNullOrEmpty(diskId)
+                        || (!isGPT && noPartitions && diskId.Trim('0').Length == 0))
                     {
                         disk = machine.CreateRawDisk(win32Path, diskNumber, diskSize);
                     }
@@ -113,36 +161,48 @@ namespace MelneRa.TelriRo.RecoveryApp.PlatformAPI.WinMachine
 
                     // Offsets come exact from detail partition; sizes only rounded from list
                     // partition, so each size is cut back to the next partition or the disk end.
-                    List<Tuple<uint, ulong, ulong, Dictionary<string, string>, uint?>> partitions = new List<Tuple<uint, ulong, ulong, Dictionary<string, string>, uint?>>();
+                    List<PartitionInfo> partitions = new List<PartitionInfo>();
                     foreach (Dictionary<string, string> partitionRow in partitionTable.Rows)
                     {
                         uint partitionNumber = NumberOf(Cell(partitionRow, "Partition ###"));
-                        output = RunDiskPart("Reading partition details.", "select disk " + diskNumber, "select partition " + partitionNumber, "detail partition");
+                        output = OutputFor(partitionOutputs, "disk " + diskNumber + " partition " + partitionNumber);
                         Dictionary<string, string> partitionDetails = ParseDetails(Lines(output));
                         DiskPartTable partitionVolumes = FindTable(ParseTables(output), "Volume ###");
 
-                        ulong offset = partitionDetails.ContainsKey("Offset in Bytes") ? ulong.Parse(partitionDetails["Offset in Bytes"]) : SizeOf(Cell(partitionRow, "Offset"));
-                        ulong size = SizeOf(Cell(partitionRow, "Size"));
-                        uint? volumeNumber = null;
+                        PartitionInfo info = new PartitionInfo();
+                        info.Number = partitionNumber;
+                        info.Offset = partitionDetails.ContainsKey("Offset in Bytes") ? ulong.Parse(partitionDetails["Offset in Bytes"]) : SizeOf(Cell(partitionRow, "Offset"));
+                        info.Size = SizeOf(Cell(partitionRow, "Size"));
+                        info.Unit = SizeOf("1 " + Cell(partitionRow, "Size").Split(' ').Last());
+                        info.Details = partitionDetails;
                         if (partitionVolumes != null && partitionVolumes.Rows.Count > 0)
                         {
-                            volumeNumber = NumberOf(Cell(partitionVolumes.Rows[0], "Volume ###"));
+                            info.VolumeNumber = NumberOf(Cell(partitionVolumes.Rows[0], "Volume ###"));
                         }
-                        partitions.Add(new Tuple<uint, ulong, ulong, Dictionary<string, string>, uint?>(partitionNumber, offset, size, partitionDetails, volumeNumber));
+
+                        // An extended partition only holds the logical partitions, which are
+                        // listed themselves.
+                        string mbrType = partitionDetails.ContainsKey("Type") ? partitionDetails["Type"] : string.Empty;
+                        if (!isGPT && (mbrType == "05" || mbrType == "0F")) continue;
+
+                        partitions.Add(info);
                     }
-                    partitions.Sort((a, b) => a.Item2.CompareTo(b.Item2));
+                    partitions.Sort((a, b) => a.Offset.CompareTo(b.Offset));
 
                     for (int i = 0; i < partitions.Count; ++i)
                     {
-                        uint partitionNumber = partitions[i].Item1;
-                        ulong offset = partitions[i].Item2;
-                        ulong size = partitions[i].Item3;
-                        Dictionary<string, string> partitionDetails = partitions[i].Item4;
-                        ulong end = (i + 1 < partitions.Count) ? partitions[i + 1].Item2 : disk.Size;
+                        uint partitionNumber = partitions[i].Number;
+                        ulong offset = partitions[i].Offset;
+                        ulong size = partitions[i].Size;
+                        Dictionary<string, string> partitionDetails = partitions[i].Details;
+                        ulong end = (i + 1 < partitions.Count) ? partitions[i + 1].Offset : disk.Size;
                         if (disk.PartitionStyle == PartitionStyle.GPT && i + 1 >= partitions.Count && end > Disk.MinimumGPTPartitionTableSize) end -= Disk.MinimumGPTPartitionTableSize;
-                        if (offset + size > end) size = end - offset;
+                        // A size rounded down by less than its unit reaches the next partition.
+                        if (offset + size > end || (i + 1 < partitions.Count && end - (offset + size) < partitions[i].Unit)) size = end - offset;
 
                         IPartition partition = disk.CreateNewPartitionForOffsetAndSize(offset, size, partitionNumber);
+                        string partitionDevice = QueryDosDeviceOf("Harddisk" + diskNumber + "Partition" + partitionNumber);
+                        if (!string.IsNullOrEmpty(partitionDevice)) partition.NTDevice = new NTDevice(partitionDevice);
                         string type = partitionDetails.ContainsKey("Type") ? partitionDetails["Type"] : string.Empty;
 
                         PartitionGPT gptPartition = partition as PartitionGPT;
@@ -168,9 +228,9 @@ namespace MelneRa.TelriRo.RecoveryApp.PlatformAPI.WinMachine
                             ((Partition)partition).PartitionType = PartitionType.Data;
                         }
 
-                        if (!partitions[i].Item5.HasValue) continue;
+                        if (!partitions[i].VolumeNumber.HasValue) continue;
 
-                        uint volumeNumber = partitions[i].Item5.Value;
+                        uint volumeNumber = partitions[i].VolumeNumber.Value;
                         if (volumes.ContainsKey(volumeNumber))
                         {
                             volumes[volumeNumber].AddPartition(partition);
@@ -183,7 +243,7 @@ namespace MelneRa.TelriRo.RecoveryApp.PlatformAPI.WinMachine
                             if (NumberOf(Cell(row, "Volume ###")) == volumeNumber) volumeRow = row;
                         }
 
-                        string ntDeviceName = QueryDosDeviceOf("Harddisk" + diskNumber + "Partition" + partitionNumber);
+                        string ntDeviceName = partitionDevice;
                         MountVolVolume mountVolVolume = FindMountVolVolume(mountVolVolumes, ntDeviceName, volumeRow == null ? string.Empty : Cell(volumeRow, "Ltr"));
                         if (mountVolVolume == null)
                         {
@@ -246,6 +306,50 @@ namespace MelneRa.TelriRo.RecoveryApp.PlatformAPI.WinMachine
             {
                 File.Delete(scriptPath);
             }
+        }
+
+        /// <summary>
+        /// Cuts the output of a script into the answers to each selection: "disk N" from "Disk N is
+        /// now the selected disk.", "disk N partition M" from "Partition M is now the selected
+        /// partition." under it.
+        /// </summary>
+        static Dictionary<string, string> SplitBySelection(string output)
+        {
+            Dictionary<string, string> result = new Dictionary<string, string>();
+            string disk = null;
+            string key = null;
+            StringBuilder text = new StringBuilder();
+
+            foreach (string line in Lines(output))
+            {
+                Match match = regexDiskSelected.Match(line);
+                Match partitionMatch = regexPartitionSelected.Match(line);
+                if (match.Success || (partitionMatch.Success && disk != null))
+                {
+                    if (key != null) result[key] = text.ToString();
+                    text.Clear();
+                    if (match.Success)
+                    {
+                        disk = "disk " + match.Groups["number"].Value;
+                        key = disk;
+                    }
+                    else
+                    {
+                        key = disk + " partition " + partitionMatch.Groups["number"].Value;
+                    }
+                }
+                text.Append(line).Append('\n');
+            }
+            if (key != null) result[key] = text.ToString();
+
+            return result;
+        }
+
+        static string OutputFor(Dictionary<string, string> outputs, string key)
+        {
+            string output;
+            if (!outputs.TryGetValue(key, out output)) throw new TelriRoException("Unexpected diskpart output - no answer for " + key + ".");
+            return output;
         }
 
         /// <summary>
