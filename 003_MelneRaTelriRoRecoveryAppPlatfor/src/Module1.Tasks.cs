@@ -335,26 +335,16 @@ internal static void DoRemovePartition(ITask task) {
             throw new ImproperlyConfiguredTaskException(task, "No target partition found in remove partition request.");
         }
 
-        VDSAPI capi = new VDSAPI();
-        uint diskNumber;
+        // The task's Do took the partition off its disk in the model and recorded the disk.
+        IDisk targetDisk = targetPartition.DiskSegment != null ? targetPartition.DiskSegment.Disk : removeTask.TargetDisk;
+        IDisk disk = targetDisk == null ? null : DiskManagementUtility.FindEquivalentDiskIn(targetDisk, task.Machine);
+        if (disk == null)
+        {
+            logger.LogErrorMessage("Target disk for remove partition request not found in the platform model.");
+            throw new ImproperlyConfiguredTaskException(task, "Target disk for remove partition request not found in the platform model.");
+        }
+        uint diskNumber = disk.Number;
         uint partitionNumber = targetPartition.Number;
-        if (targetPartition.DiskSegment != null && targetPartition.DiskSegment.Disk != null)
-        {
-            IDisk disk = DiskManagementUtility.FindEquivalentDiskIn(targetPartition.DiskSegment.Disk, task.Machine);
-            if (disk == null)
-            {
-                logger.LogErrorMessage("Target disk for remove partition request not found in the platform model.");
-                throw new ImproperlyConfiguredTaskException(task, "Target disk for remove partition request not found in the platform model.");
-            }
-            diskNumber = disk.Number;
-        }
-        else if (targetPartition.NTDevice == null || String.IsNullOrEmpty(targetPartition.NTDevice.Name) || !capi.FindPartitionNumbers(targetPartition.NTDevice.Name, out diskNumber, out partitionNumber))
-        {
-            // Taken off its disk in the model by the task itself: only its NT device can still
-            // name it on the machine.
-            logger.LogErrorMessage("Target partition for remove partition request not found on the machine.");
-            throw new ImproperlyConfiguredTaskException(task, "Target partition for remove partition request not found on the machine.");
-        }
 
         StringBuilder logMessage = new StringBuilder();
         logMessage.Append("Disk : ");
@@ -363,6 +353,7 @@ internal static void DoRemovePartition(ITask task) {
         logMessage.Append(Convert.ToString(partitionNumber));
         logger.LogInfoMessage(logMessage.ToString());
 
+        VDSAPI capi = new VDSAPI();
         capi.Initialize();
         capi.DeletePartition(diskNumber, partitionNumber);
         capi.TearDown();

@@ -114,33 +114,6 @@ namespace MelneRa.TelriRo.RecoveryApp.PlatformAPI.WinMachine
         }
 
         /// <summary>
-        /// The disk and partition numbers of the partition with this NT device on the machine;
-        /// false when there is none.
-        /// </summary>
-        internal bool FindPartitionNumbers(string ntDeviceName, out uint diskNumber, out uint partitionNumber)
-        {
-            IMachine machine = PlatformModelFactory.CreateMachineForName(Environment.MachineName);
-            WinMachineReader.ReadDisksAndVolumes(machine);
-
-            foreach (IDisk disk in machine.GetDisks())
-            {
-                foreach (IPartition partition in disk.GetPartitions())
-                {
-                    if (partition.NTDevice != null && string.Compare(partition.NTDevice.Name, ntDeviceName, true) == 0)
-                    {
-                        diskNumber = disk.Number;
-                        partitionNumber = partition.Number;
-                        return true;
-                    }
-                }
-            }
-
-            diskNumber = 0;
-            partitionNumber = 0;
-            return false;
-        }
-
-        /// <summary>
         /// Deletes every partition of the volume with this NT device.
         /// </summary>
         internal void DeleteVolume(string ntDeviceName)

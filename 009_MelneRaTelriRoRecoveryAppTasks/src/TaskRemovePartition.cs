@@ -16,6 +16,9 @@ namespace MelneRa.TelriRo.RecoveryApp.Tasks
 
 		private Func<IPartition> targetFunc;
 		private IPartition targetPartition;
+		private IDisk targetDisk;
+		private ulong targetOffset;
+		private ulong targetExtent;
 
 		// constructors
 
@@ -39,6 +42,15 @@ namespace MelneRa.TelriRo.RecoveryApp.Tasks
 			get
 			{
 				return targetFunc();
+			}
+		}
+
+		// The disk the partition was removed from: Do takes Target off its disk segment.
+		public IDisk TargetDisk
+		{
+			get
+			{
+				return targetDisk;
 			}
 		}
 
@@ -134,6 +146,9 @@ namespace MelneRa.TelriRo.RecoveryApp.Tasks
 				{
 					throw new TelriRoException("Unable to find target disk in the platform model.");
 				}
+				targetDisk = localTargetDisk;
+				targetOffset = localTarget.DiskSegment.Offset;
+				targetExtent = localTarget.DiskSegment.Extent;
 				localTargetDisk.RemovePartition(localTarget);
 			}
 			catch (TelriRoException)
@@ -152,10 +167,8 @@ namespace MelneRa.TelriRo.RecoveryApp.Tasks
 		{
 			try
 			{
-				// Target still holds the original segment and number, so the partition is
-				// recreated at the same offset, size and number.
-				IDisk targetDisk = DiskManagementUtility.FindEquivalentDiskIn(Target.DiskSegment.Disk, Machine);
-				targetDisk.CreateNewPartitionForOffsetAndSize(Target.DiskSegment.Offset, Target.DiskSegment.Extent, Target.Number);
+				// The partition is recreated at the offset and size Do recorded, with its number.
+				targetDisk.CreateNewPartitionForOffsetAndSize(targetOffset, targetExtent, Target.Number);
 			}
 			catch (TelriRoException)
 			{

@@ -1035,7 +1035,7 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryLibrary
                     sbMessage.Append("Removing partition ");
                     sbMessage.Append(theTask.Target.Number.ToString());
                     sbMessage.Append(" on disk ");
-                    sbMessage.Append(theTask.Target.DiskSegment.Disk.Number.ToString());
+                    sbMessage.Append((theTask.TargetDisk ?? theTask.Target.DiskSegment.Disk).Number.ToString());
 
                     // The ID and name are added only for GPT partitions. MBR partitions show just
                     // the partition and disk numbers.

@@ -93,11 +93,11 @@ namespace PlatformAPI.Tests
 
         /// <summary>
         /// A UEFI machine booted from WinPE (a system store whose running loader, {current}, is
-        /// WinPE's winload.efi) with one blank disk.
+        /// WinPE's winload.efi) with one blank disk, or the disk given.
         /// </summary>
-        void WriteBlankMachine()
+        void WriteBlankMachine(string disk = null)
         {
-            WriteMachine("<Machine Name=\"WINPE\" Firmware=\"UEFI\" SystemStore=\"winpe.bcd\"><Disk Number=\"0\" Size=\"" + (20480 * MB) + "\" /></Machine>");
+            WriteMachine("<Machine Name=\"WINPE\" Firmware=\"UEFI\" SystemStore=\"winpe.bcd\">" + (disk ?? "<Disk Number=\"0\" Size=\"" + (20480 * MB) + "\" />") + "</Machine>");
             string loader = "{cccccccc-0000-0000-0000-000000000001}";
             File.WriteAllText(Path.Combine(state, "winpe.bcd"),
                 "<BcdStore Current=\"" + loader + "\"><Object Id=\"" + loader + "\" Type=\"0x10200003\">" +
@@ -302,6 +302,18 @@ namespace PlatformAPI.Tests
             IBCDBootManagerApplication bootmgr = api.BuildModel().BCDStore.BootManager;
             Assert.Equal(new[] { loaders[1].Id, loaders[0].Id }, bootmgr.BootSequence.Select(a => ((IBCDObject)a).Id).ToArray());
             Assert.Equal(new Guid(second), ((IBCDObject)bootmgr.Default).Id);
+        }
+
+        [Fact]
+        public void Commit_RemovePartition_DeletesThePartitionItsTaskTookOffTheModel()
+        {
+            WriteBlankMachine("<Disk Number=\"0\" Style=\"GPT\" Id=\"{11111111-2222-3333-4444-555555555555}\" Size=\"" + (1024 * MB) + "\">" +
+                "<Partition Offset=\"" + MB + "\" Size=\"" + (100 * MB) + "\" GptType=\"" + BasicData + "\" /></Disk>");
+            WinPlatformAPI api = new WinPlatformAPI();
+            ITask remove = TaskFactory.CreateTaskToRemovePartition(null, api.BuildModel().GetDisks()[0].GetPartitions().Single());
+
+            Assert.Equal(TaskState.Committed, TryDoCommit(remove));
+            Assert.Empty(api.BuildModel().GetDisks()[0].GetPartitions());
         }
 
         [Fact]

@@ -159,6 +159,25 @@ namespace RecoveryLibrary.Tests
         }
 
         [Fact]
+        public void DeletedPartitionIsStillDescribedAndComesBackOnUndo()
+        {
+            IMachine machine = BuildMachine();
+            IDisk disk = machine.GetDisks()[0];
+            IPartition empty = disk.CreateNewPartitionForOffsetAndSize(117 * MiB + 40 * GiB, 1 * GiB, 5);
+            ITask removePartition = TaskFactory.CreateTaskToRemovePartition(null, empty);
+
+            Assert.Equal(TaskState.Ready, removePartition.Try());
+            Assert.Equal(TaskState.Done, removePartition.Do());
+            Assert.StartsWith("Removing partition 5 on disk 0", Helpers.GetTaskString(removePartition).Single());
+            Assert.Equal(4, disk.GetPartitions().Length);
+
+            Assert.Equal(TaskState.Undone, removePartition.Undo());
+            IPartition back = disk.GetPartitions().Single(p => p.Number == 5);
+            Assert.Equal(117 * MiB + 40 * GiB, back.DiskSegment.Offset);
+            Assert.Equal(1 * GiB, back.DiskSegment.Extent);
+        }
+
+        [Fact]
         public void BootSequenceTaskAsksForConfirmationAndNamesTheLoaders()
         {
             IMachine machine = BuildMachine();
