@@ -255,7 +255,7 @@ namespace MelneRa.TelriRo.RecoveryApp.Tasks
 				targetDiskSegments.Clear();
 				// The first recreated partition becomes the primary of the volume; the rest are
 				// added in removal order.
-				IVolume newVolume = Machine.CreateNewVolume(targetVolume.Win32Path, newPartitions[0], newPartitions[0].NTDevice);
+				IVolume newVolume = Machine.CreateNewVolume(targetVolume.Win32Path, newPartitions[0], targetVolume.NTDevice);
 				((Volume)newVolume).Size = targetVolume.Size;
 				for (int i = 1; i < newPartitions.Count; i++)
 				{

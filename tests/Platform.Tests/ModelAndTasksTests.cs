@@ -182,6 +182,8 @@ namespace Platform.Tests
             Assert.Equal(TaskState.Undone, task.Undo());
             Assert.Equal(new[] { CDriveOffset + 30 * GiB, CDriveOffset + 40 * GiB },
                 machine.GetVolumes().Single(v => v.Win32Path == win32Path).GetPartitions().Select(p => p.DiskSegment.Offset));
+            // The volume is back under its NT device, so the next plan's scratch copy can be made.
+            Assert.Equal(@"\Device\HarddiskVolume6", machine.Clone().GetVolumes().Single(v => v.Win32Path == win32Path).NTDevice.Name);
         }
 
         [Fact]
