@@ -481,7 +481,7 @@ namespace MelneRa.Tools.VersionUpdate
                 // verify a network connection by pinging the server and exit if none is available.
                 try
                 {
-                    string serverAddress = "update-server.example";
+                    string serverAddress = !string.IsNullOrEmpty(callerArgs.xmlServerDNS) ? callerArgs.xmlServerDNS : !string.IsNullOrEmpty(callerArgs.xmlServerIP) ? callerArgs.xmlServerIP : "update-server.example";
                     System.Net.IPAddress[] addresslist = ResolveDNSAddress(serverAddress);
                     // The server counts as reachable if any of its resolved addresses answers. An
                     // empty address list counts as unreachable (code 17).

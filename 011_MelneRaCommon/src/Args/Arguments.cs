@@ -29,7 +29,7 @@ namespace MelneRa.Common.Args
 
         public Arguments(string loggerName = null)
         {
-            if (logger == null)
+            if (logger != null)
             {
                 logger = VLLogger.CreateLoggerInstance(loggerName);
             }
