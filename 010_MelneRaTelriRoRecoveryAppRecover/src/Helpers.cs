@@ -914,7 +914,7 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryLibrary
                         mbrString = "Raw";
                     }
 
-                    returnlist.Add(String.Format("Creating New Partition of size {0} of style {1} of type {2}, at offset {3} on Drive Letter {4}, (drive number {5})", theTask.Target.Size, theTask.Target.PartitionStyle, mbrString, theTask.Target.StartingOffset, theTask.NewPartition.Volume.DriveLetter, theTask.NewPartition.DiskSegment.Disk.Number));
+                    returnlist.Add(String.Format("Creating New Partition of size {0} of style {1} of type {2}, at offset {3} on Drive Letter {4}, (drive number {5})", theTask.NewPartition.DiskSegment.Extent, theTask.Target.PartitionStyle, mbrString, theTask.NewPartition.DiskSegment.Offset, theTask.NewPartition.Volume.DriveLetter, theTask.NewPartition.DiskSegment.Disk.Number));
                 }
                 else if(taskitem.GetType().ToString() == "MelneRa.TelriRo.RecoveryApp.Tasks.TaskCreateNewVolumeOnPartition")
                 {

@@ -126,6 +126,16 @@ namespace RecoveryLibrary.Tests
             Assert.DoesNotContain(lines, l => l.StartsWith("Unsupported Task") || l.StartsWith("ExErr"));
             Assert.Contains(mandatoryPartitionsLine, lines);
             Assert.Contains(lines, l => l.StartsWith("Creating New Partition") && l.Contains(windowsPartitionText) && l.EndsWith(@"on Drive Letter C:\, (drive number 0)"));
+
+            // Each partition line names the new partition's size and offset, not the disk's.
+            List<TaskCreateNewPartitionOnDisk> creates = task.GetAllTasks().OfType<TaskCreateNewPartitionOnDisk>().ToList();
+            Assert.NotEmpty(creates);
+            foreach (TaskCreateNewPartitionOnDisk create in creates)
+            {
+                string line = Helpers.GetTaskString(create).Single();
+                Assert.StartsWith("Creating New Partition of size " + create.NewPartition.DiskSegment.Extent + " ", line);
+                Assert.Contains(", at offset " + create.NewPartition.DiskSegment.Offset + " on Drive", line);
+            }
         }
 
         [Fact]

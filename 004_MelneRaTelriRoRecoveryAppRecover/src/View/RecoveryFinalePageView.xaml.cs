@@ -32,7 +32,7 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryWizard.View
         /// We first attempt to retrieve the associated <c>RecoveryFinalePageViewModel</c> instance. 
         /// Assuming this operation succeeds, we:
         ///     1. Pass the current width of the disk partition grid to the ViewModel.
-        ///     2. Build the ViewModel data.
+        ///     2. Build the ViewModel data and the task list.
         ///     3. Force the grid's items source binding to refresh and hide both
         ///        grid data indicators.
         /// 
@@ -51,6 +51,14 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryWizard.View
                 viewModel.CtrlWidth = DiskPartGrid.ActualWidth;
 
                 viewModel.BuildVMData();
+                viewModel.UpdateList();
+
+                // UpdateList replaces the task list, so the tree's binding is re-read.
+                BindingExpression listBindingExpression = BindingOperations.GetBindingExpression(this.tvSumaryData, ItemsControl.ItemsSourceProperty);
+                if (listBindingExpression != null)
+                {
+                    listBindingExpression.UpdateTarget();
+                }
 
                 //force bind the items to the datagrid
                 BindingExpression valueBindingExpression = BindingOperations.GetBindingExpression(this.DiskPartGrid, ItemsControl.ItemsSourceProperty);

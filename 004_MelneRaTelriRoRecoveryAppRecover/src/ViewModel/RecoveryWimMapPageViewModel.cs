@@ -787,7 +787,7 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryWizard.ViewModel
                                                         if (((taskitem).TaskElement).ToString().Contains("TaskApplyImageVolumeTo"))
                                                         { isApplyTask = true; }
 
-                                                        if (taskitem.ImageVolumeElement.ImageFile == thesegment.MappedImageVolume.ImageFile)
+                                                        if (taskitem.ImageVolumeElement?.ImageFile == thesegment.MappedImageVolume.ImageFile)
                                                         {
                                                             if (isApplyTask)
                                                             {
@@ -982,7 +982,7 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryWizard.ViewModel
                                             isApplyTask = true;
                                         }
 
-                                        if (taskitem.ImageVolumeElement.ImageFile == thesegment.MappedImageVolume.ImageFile)
+                                        if (taskitem.ImageVolumeElement?.ImageFile == thesegment.MappedImageVolume.ImageFile)
                                         {
                                             if (isApplyTask)
                                             {
@@ -1472,13 +1472,13 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryWizard.ViewModel
                                 if (Recovery == null) this._recovery.logger.LogMessage("UI: DeletePartition(): IV-2068 Error: Recovery = null. Unable to add task.", Logger.LogLevel.ERROR);
                                 if (Recovery.Machines == null) this._recovery.logger.LogMessage("UI: DeletePartition(): IV-2068 Error: Recovery.Machines = null. Unable to add task.", Logger.LogLevel.ERROR);
                                 if (_selectedObj == null) this._recovery.logger.LogMessage("UI: DeletePartition(): IV-2068 Error: _selectedObj = null. Unable to add task.", Logger.LogLevel.ERROR);
-                                if (_selectedObj.Volume == null) this._recovery.logger.LogMessage("UI: DeletePartition(): IV-2068 Error: _selectedObj.Volume = null. Unable to add task.", Logger.LogLevel.ERROR);
+                                if (_selectedObj?.Volume == null) this._recovery.logger.LogMessage("UI: DeletePartition(): IV-2068 Error: _selectedObj.Volume = null. Unable to add task.", Logger.LogLevel.ERROR);
                                 if (prevBorder == null) this._recovery.logger.LogMessage("UI: DeletePartition(): IV-2068 Error: prevBorder = null. Unable to add task.", Logger.LogLevel.ERROR);
 
                                 // The delete task is recorded with type VM, unlike apply tasks, so
                                 // it can be undone through the same UndoTask path. The currently
-                                // selected image volume is passed along with the border.
-                                Recovery.AddTask(delPart, Recovery.Machines, _selectedObj.Volume, prevBorder, VMTaskType.VM); // to be deleted
+                                // selected image volume, if any, is passed along with the border.
+                                Recovery.AddTask(delPart, Recovery.Machines, _selectedObj?.Volume, prevBorder, VMTaskType.VM); // to be deleted
                             }
                             catch (Exception ex)
                             {
