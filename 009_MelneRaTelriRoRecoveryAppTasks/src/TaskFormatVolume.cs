@@ -218,10 +218,12 @@ namespace MelneRa.TelriRo.RecoveryApp.Tasks
 
 
 
-                //  finally delete non-boot-manager and non-boot apps in the store.
+                //  finally delete non-boot-manager and non-boot apps in the store. A resume application
+                //  that a loader above refers to is left out: the store removes it with that loader.
                 foreach (IBCDApplication app in apps)
                 {
-                    if (app.ApplicationType != BCDApplicationType.BootManager && app.ApplicationType != BCDApplicationType.OSLoader)
+                    if (app.ApplicationType != BCDApplicationType.BootManager && app.ApplicationType != BCDApplicationType.OSLoader
+                        && !(app.ApplicationType == BCDApplicationType.Resume && apps.Any(loader => loader.ApplicationType == BCDApplicationType.OSLoader && ((BCDObject)loader).RefersTo((IBCDObject)app))))
                     {
                         Func<IBCDStore> store = () => { return TasksUtility.BCDStoreForVolume(scratchTarget); };
                         Func<IBCDApplication> ia = () => { return app; };

@@ -285,6 +285,26 @@ namespace PlatformAPI.Tests
         }
 
         [Fact]
+        public void Commit_RestoreOntoExistingWindows_ReplacesItsLoaderAndResumeObject()
+        {
+            WriteInstalledMachine();
+            string backup = WriteBackup();
+            WinPlatformAPI api = new WinPlatformAPI();
+            IImageVolume image = api.BuildImageStore(backup).Profiles[0].ProtectedMachines[0].Volumes[0];
+            IMachine machine = api.BuildModel();
+            IBCDApplication oldLoader = machine.BCDStore.GetOSLoaders().Single();
+
+            ITask restore = TaskFactory.CreateTaskToApplyImageToVolume(image, machine.GetVolumes().Single(v => v.DriveLetter == "C:\\"));
+
+            Assert.Equal(TaskState.Committed, TryDoCommit(restore));
+            Assert.True(File.Exists(Path.Combine(state, "volumes", "2", "Windows", "System32", "ntoskrnl.exe")));
+            IBCDStore store = api.BuildModel().BCDStore;
+            BCDApplication loader = (BCDApplication)store.GetOSLoaders().Single();
+            Assert.NotEqual(((IBCDObject)oldLoader).Id, loader.Id);
+            Assert.All(store.GetApplications().Where(a => a.ApplicationType == BCDApplicationType.Resume), resume => Assert.True(loader.RefersTo((IBCDObject)resume)));
+        }
+
+        [Fact]
         public void Commit_BootSequence_WritesNewDisplayOrderAndDefault()
         {
             WriteInstalledMachine();
