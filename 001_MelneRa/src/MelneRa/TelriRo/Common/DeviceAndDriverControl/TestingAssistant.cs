@@ -213,7 +213,7 @@ namespace MelneRa.TelriRo.Common.DeviceAndDriverControl
 
                         int result1 = SafeNativeMethods.SetupGetLineText(ref contextNext, infHandle,
                                                         applicableSubKeyStrings.ToString(), listOfCoInstaller.ToString(),
-                                                            textOutputBuffer, textOutputBuffer.MaxCapacity, out requiredSize2);
+                                                            textOutputBuffer, textOutputBuffer.Capacity, out requiredSize2);
 
                         if (result1 == 0)
                         {
@@ -338,7 +338,7 @@ namespace MelneRa.TelriRo.Common.DeviceAndDriverControl
 
                                     int result1 = SafeNativeMethods.SetupGetLineText(ref contextNext, infHandle,
                                                                     applicableSubKeyStrings.ToString(), listOfCoInstaller.ToString(),
-                                                                        textOutputBuffer, textOutputBuffer.MaxCapacity, out requiredSize2);
+                                                                        textOutputBuffer, textOutputBuffer.Capacity, out requiredSize2);
 
                                     if (result1 == 0)
                                     {
