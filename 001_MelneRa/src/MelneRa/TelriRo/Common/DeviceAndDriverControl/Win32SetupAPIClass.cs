@@ -991,14 +991,17 @@ namespace MelneRa.TelriRo.Common.DeviceAndDriverControl
             // means not hidden rather than an error.
             if (status == ERROR_FILE_NOT_FOUND)
             {
+                _ = SafeNativeMethods.RegCloseKey(HKEY_MyConnectId);
                 return false;
             }
             else if (ErrorHandler.Failed(status))
             {
                 SetupException ex = new SetupException("Failed in RegQueryValueEx for 'NoDisplayClass' when looking at: \\\\HKEY_LOCAL_MACHINE\\" + IpSubKey, null, 0);
+                _ = SafeNativeMethods.RegCloseKey(HKEY_MyConnectId);
                 throw ex;
             }
             var retVal = System.Convert.ToBoolean(bNoDisplayClass[0]);
+            _ = SafeNativeMethods.RegCloseKey(HKEY_MyConnectId);
             return retVal;
         }
     #region IDisposable Support
