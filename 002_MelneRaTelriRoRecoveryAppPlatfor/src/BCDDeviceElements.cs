@@ -99,7 +99,7 @@ namespace MelneRa.TelriRo.RecoveryApp.PlatformModel
 			bcdname2type.Add("ramdisktftpblocksize", 0x36000007);
 			bcdname2type.Add("ramdisktftpwindowsize", 0x36000008);
 			bcdname2type.Add("ramdiskmcenabled", 0x36000009);
-			bcdname2type.Add("ramdiskcmtftpfallback", 0x3600000a);
+			bcdname2type.Add("ramdiskmctftpfallback", 0x3600000a);
 			bcdname2type.Add("ramdisktftpvarwindow", 0x3600000b);
 			}
 			
