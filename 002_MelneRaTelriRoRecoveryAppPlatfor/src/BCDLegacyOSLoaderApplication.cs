@@ -42,9 +42,9 @@ namespace MelneRa.TelriRo.RecoveryApp.PlatformModel
         /// 
         public override SortedList<uint, Tuple<string, BCDElementFormat>> SupportedProperties
         {
-            // Only library elements are accepted, not the NtLoader-specific table in
-            // BCDLegacyOSLoaderElements, so AddProperty rejects 0x22000001 on this application.
-            get { return BCDLibraryElements.Elements; }
+            // The NtLoader-specific table in BCDLegacyOSLoaderElements is used, so AddProperty
+            // accepts 0x22000001 on this application.
+            get { return BCDLegacyOSLoaderElements.Elements; }
         }
 
         /// <summary>
