@@ -406,7 +406,7 @@ namespace MelneRa.TelriRo.RecoveryApp.PlatformModel
                         // values from the BCD object, there is no way
                         // to check the types first.
                         //
-                        if ((value.Alias == obj.Alias) || (value.Id == obj.Id))
+                        if ((!String.IsNullOrEmpty(value.Alias) && (value.Alias == obj.Alias)) || (value.Id == obj.Id))
                         {
                             found = true;
                         }
@@ -443,7 +443,7 @@ namespace MelneRa.TelriRo.RecoveryApp.PlatformModel
                             // values from the BCD object, there is no way
                             // to check the types first.
                             //
-                            if ((value.Alias == obj.Alias) || (value.Id == obj.Id))
+                            if ((!String.IsNullOrEmpty(value.Alias) && (value.Alias == obj.Alias)) || (value.Id == obj.Id))
                             {
                                 found = true;
                             }
