@@ -554,7 +554,10 @@ namespace MelneRa.TelriRo.RecoveryApp.PlatformModel
 
                         // Search within the object
                         BCDObject objectelem = objElem.Value as BCDObject;
-                        this.FindAllApplicationReferencesIn(objectelem, application, references);
+                        if (objectelem != null)
+                        {
+                            this.FindAllApplicationReferencesIn(objectelem, application, references);
+                        }
                     }
                     else if (objListElem != null)
                     {
