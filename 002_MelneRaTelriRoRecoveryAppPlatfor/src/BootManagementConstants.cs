@@ -124,7 +124,7 @@ namespace MelneRa.TelriRo.RecoveryApp.PlatformModel
 		/// </summary>
 		public const uint BCDLibrary_AllowPreleaseSignatures = 369098824; // 369098824	// WinBCD redefines this value for some reason
 		public const uint BCDLibrary_LibraryTypeFontPath = 0x1200004A; // 301989962
-		public const uint BCDLibrary_LibraryTypeSIPolicy = 0x1500000B; // 352321547 WMIC 'Library Type SIPolicy'; Bcdedit '[unknown: 15000049]'
+		public const uint BCDLibrary_LibraryTypeSIPolicy = 0x15000049; // 352321609 WMIC 'Library Type SIPolicy'; Bcdedit '[unknown: 15000049]'
 		public const uint BCDLibrary_LibraryTypeConsoleExtendedInput = 0x16000050; // 369098832
 		public const uint BCDLibrary_LibraryTypeInitialConsoleInput = 0x15000051; // 352321617
 		public const uint BCDLibrary_LibraryTypeGraphicsResolution = 0x15000052; // 352321618
