@@ -1268,10 +1268,9 @@ namespace MelneRa.TelriRo.RecoveryApp.PlatformModel
                         logger.LogDebugMessage("Match - same Win32 path");
                         return mv;
                     }
-                    // Two volumes whose internal ids are both Guid.Empty compare equal here, so a
-                    // volume with no internal id matches the first other volume that also has
-                    // none.
-                    if (v.InternalId == mv.InternalId)
+                    // An empty internal id is not used for matching here, so a volume with no
+                    // internal id goes on to the later tests.
+                    if ((v.InternalId != Guid.Empty) && (v.InternalId == mv.InternalId))
                     {
                         logger.LogDebugMessage("Match - same internal id");
                         result = mv;
