@@ -656,7 +656,7 @@ namespace MelneRa.TelriRo.RecoveryApp.PlatformModel
                 foreach (IVolume origVolume in this.GetVolumes())
                 {
                     // volume constructor automatically associates internalId and machine reference, but requires NTDevice object
-                    IVolume cloneVolume = cloneMachine.CreateNewVolume(String.Copy(origVolume.Win32Path), new NTDevice(String.Copy(origVolume.NTDevice.Name)));
+                    IVolume cloneVolume = cloneMachine.CreateNewVolume(String.Copy(origVolume.Win32Path), origVolume.NTDevice == null ? null : new NTDevice(String.Copy(origVolume.NTDevice.Name)));
                     Volume realCloneVolume = (Volume) cloneVolume;
 
                     // copy associations for internalId, name, file system, driveleter, serial number, size
@@ -664,10 +664,10 @@ namespace MelneRa.TelriRo.RecoveryApp.PlatformModel
                     realCloneVolume.Size = origVolume.Size;
                     // String.Copy throws on null. DriveLetter is never null because its setter
                     // turns null into empty, but Name and FileSystem can be set to null, and a
-                    // null there aborts the clone.
+                    // null there is carried over as null.
                     cloneVolume.DriveLetter = String.Copy(origVolume.DriveLetter);
-                    cloneVolume.FileSystem = String.Copy(origVolume.FileSystem);
-                    cloneVolume.Name = String.Copy(origVolume.Name);
+                    cloneVolume.FileSystem = origVolume.FileSystem == null ? null : String.Copy(origVolume.FileSystem);
+                    cloneVolume.Name = origVolume.Name == null ? null : String.Copy(origVolume.Name);
                     cloneVolume.SerialNumber = origVolume.SerialNumber;
 
                     // preserve mount points
