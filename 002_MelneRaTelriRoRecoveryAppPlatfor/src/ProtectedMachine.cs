@@ -151,13 +151,14 @@ namespace MelneRa.TelriRo.RecoveryApp.PlatformModel
             {
                 return vault;
             }
-            // Unlike the other setters, changing the vault updates the field but raises no
+            // Like the other setters, changing the vault updates the field and raises a
             // notification.
             set
             {
                 if (vault != value)
                 {
                     vault = value;
+                    observableImpl.NotifyOnNext(this);
                 }
             }
         }
