@@ -116,10 +116,10 @@ namespace MelneRa.TelriRo.RecoveryApp.PlatformAPI.WinMachine
 
                 if (name == "inherit")
                 {
-                    // Splitting on both space and comma yields empty tokens for repeated
-                    // separators; those fail both parsers and stop the loop below.
+                    // Splitting on both space and comma; empty tokens from repeated
+                    // separators are dropped by the split.
                     char[] sep = new char[] { ' ', ',' };
-                    string[] tokens = value.Split(sep);
+                    string[] tokens = value.Split(sep, StringSplitOptions.RemoveEmptyEntries);
 
                     foreach (string token in tokens)
                     {
@@ -136,16 +136,15 @@ namespace MelneRa.TelriRo.RecoveryApp.PlatformAPI.WinMachine
 
                             foreach (BCDInherited e in this.inheriteds)
                             {
-                                // An entry can match either by GUID or by alias; with alias null,
-                                // an inherited entry whose own alias is null also matches on the
-                                // alias test.
+                                // An entry can match either by GUID or by alias; the alias test
+                                // is only used when the token parsed as an alias.
                                 if (id.HasValue && e.Id == id.Value)
                                 {
                                     current = e;
                                     break;
                                 }
 
-                                if (e.Alias == alias)
+                                if (alias != null && e.Alias == alias)
                                 {
                                     current = e;
                                     break;

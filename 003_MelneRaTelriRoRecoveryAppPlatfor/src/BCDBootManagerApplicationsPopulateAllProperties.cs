@@ -165,7 +165,7 @@ namespace MelneRa.TelriRo.RecoveryApp.PlatformAPI.WinMachine
                     char[] sep = new char[] { ' ', ',' };
                     // Tokens are resolved as in the boot application pass; the first bad token
                     // ends the line, while earlier ones stay added.
-                    string[] tokens = value.Split(sep);
+                    string[] tokens = value.Split(sep, StringSplitOptions.RemoveEmptyEntries);
 
                     foreach (string token in tokens)
                     {
@@ -184,7 +184,7 @@ namespace MelneRa.TelriRo.RecoveryApp.PlatformAPI.WinMachine
                                     break;
                                 }                                
 
-                                if (e.Alias == alias)
+                                if (alias != null && e.Alias == alias)
                                 {
                                     current = e;
                                     break;
