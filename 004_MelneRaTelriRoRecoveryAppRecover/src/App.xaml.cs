@@ -256,7 +256,10 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryWizard
                 Thread.Sleep(500);
                 // The log is saved before the reboot question, so a "Yes" that reboots at once
                 // still leaves a chance to keep the log.
-                SaveLogFileSomewhere("Main()");
+                if (App.TelriRoLogger != null)
+                {
+                    SaveLogFileSomewhere("Main()");
+                }
                 // Ask the User if they want to reboot the machine or return to the command prompt.
                 MessageBoxResult miscErrResult =
                           MessageBox.Show(
@@ -509,11 +512,11 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryWizard
                     while (copyLayout == false)
                     {
                         #region FolderDialog
-                        System.Windows.Window mainAppWindow = Application.Current.MainWindow;
+                        System.Windows.Window mainAppWindow = (null != Application.Current) ? Application.Current.MainWindow : null;
                         // The main window's handle becomes the dialog's owner, which keeps the
                         // folder picker in front of the wizard.
-                        var wih1 = (HwndSource)PresentationSource.FromVisual(mainAppWindow);
-                        IntPtr hwndParent1 = wih1.Handle;
+                        var wih1 = (null != mainAppWindow) ? (HwndSource)PresentationSource.FromVisual(mainAppWindow) : null;
+                        IntPtr hwndParent1 = (null != wih1) ? wih1.Handle : IntPtr.Zero;
 
                         string userSelectedFolderName = FileDialogAPI.GetFolderNameFromUser(
                             "Select Path To Save Log File To",
