@@ -154,13 +154,17 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryWizard
                         (DevBroadcastHeader.dbch_devicetype == 7) ||
                         (DevBroadcastHeader.dbch_devicetype == 2))
                     {
-                        DeviceBroadcast.DEV_BROADCAST_DEVICEINTERFACE_1 DevBroadcastDeviceInterface = new DeviceBroadcast.DEV_BROADCAST_DEVICEINTERFACE_1();
-                        Marshal.PtrToStructure(lParam, DevBroadcastDeviceInterface);
+                        string DevicePathName = "";
+                        if (DevBroadcastHeader.dbch_devicetype == 5)
+                        {
+                            DeviceBroadcast.DEV_BROADCAST_DEVICEINTERFACE_1 DevBroadcastDeviceInterface = new DeviceBroadcast.DEV_BROADCAST_DEVICEINTERFACE_1();
+                            Marshal.PtrToStructure(lParam, DevBroadcastDeviceInterface);
 
-                        // The name buffer is fixed-size and null-terminated, so everything from
-                        // the first '\0' on is cut away; a buffer with no terminator is kept
-                        // whole.
-                        string DevicePathName = new string(DevBroadcastDeviceInterface.dbcc_name);
+                            // The name buffer is fixed-size and null-terminated, so everything from
+                            // the first '\0' on is cut away; a buffer with no terminator is kept
+                            // whole.
+                            DevicePathName = new string(DevBroadcastDeviceInterface.dbcc_name);
+                        }
 
                         int PathTerminator = DevicePathName.IndexOf('\0');
                         if (PathTerminator != -1)
