@@ -386,7 +386,8 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryWizard.View
 
         private void Window_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            DragMove();
+            if (e.LeftButton == MouseButtonState.Pressed)
+                DragMove();
         }
 
         private void MyPopup_MouseMove(object sender, MouseEventArgs e)
@@ -403,7 +404,8 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryWizard.View
         /// </summary>
         private void insidePopoupWindowBorder_MouseDown(object sender, MouseButtonEventArgs e)
         {
-            DragMove();
+            if (e.LeftButton == MouseButtonState.Pressed)
+                DragMove();
         }
     }
 }
