@@ -249,6 +249,9 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryWizard.View
             AdornerLayer adornerLayer = AdornerLayer.GetAdornerLayer(adorned);
             if (adornerLayer == null)
             {
+                // Nothing to show yet, so there is no need to wait for the layer.
+                if (!isVisible || controlTemplate == null)
+                    return;
                 //adornerLayer not updated yet, so defer update to later.
                 //using "AdornerUpdated" could deal with this, but absent that, this will work.
                 Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Loaded, new Action<UIElement>(o => UpdateAdroner(o)), adorned);
