@@ -122,7 +122,7 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryWizard.View
                         {
                             DiskPartGridScroller.Height = window.ActualHeight - gridLocation.Y - 156;
                         }
-                        else if ((DiskPartGrid.ActualHeight >= window.ActualHeight - gridLocation.Y - 164))
+                        else if ((DiskPartGrid.ActualHeight >= window.ActualHeight - gridLocation.Y - 164) && window.ActualHeight - gridLocation.Y - 164 > 0)
                         {
                             DiskPartGridScroller.Height = window.ActualHeight - gridLocation.Y - 164;
                         }
