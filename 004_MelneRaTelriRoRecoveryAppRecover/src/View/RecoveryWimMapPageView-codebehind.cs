@@ -7,6 +7,7 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryWizard.View
 	using System.ComponentModel;
 	using System.Diagnostics;
 	using System.Linq;
+	using System.Runtime.InteropServices;
 	using System.Windows;
 	using System.Windows.Controls;
 	using System.Windows.Controls.Primitives;
@@ -57,6 +58,10 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryWizard.View
 		private ImageVolumeViewModel selectedImage;
 		private List<int> list = new List<int>();
 		private double windowHeight = 600;
+
+		[DllImport("gdi32.dll")]
+		[return: MarshalAs(UnmanagedType.Bool)]
+		private static extern bool DeleteObject(IntPtr hObject);
 
 		#region Ctor    
 
@@ -158,6 +163,9 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryWizard.View
 		{
             RecoveryWimMapPageViewModel vm;
 
+            DragDropHelper.ItemDropped -= new EventHandler<DragDropEventArgs>(DragDropHelper_ItemDropped);
+            DragDropHelper.ItemDropped += new EventHandler<DragDropEventArgs>(DragDropHelper_ItemDropped);
+
             // A grid kept from an earlier load is forgotten, so it is not unselected by the next
             // WimGrid selection.
             if (prevGrid != null)
@@ -236,6 +244,8 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryWizard.View
                 RecoveryWimMapPageViewModel vm = this.DataContext as RecoveryWimMapPageViewModel;
 
                 logger.LogMessage("UI: Wim Map page is unloading. Clear image and disk data.");
+
+                DragDropHelper.ItemDropped -= new EventHandler<DragDropEventArgs>(DragDropHelper_ItemDropped);
 
                 if (vm != null)
                 {
@@ -513,7 +523,15 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryWizard.View
 
                 // Drag and drop WIM images
 
-                vm.NodeImage = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(btmp.GetHbitmap(System.Drawing.Color.Transparent), IntPtr.Zero, new System.Windows.Int32Rect(0, 0, btmp.Width, btmp.Height), null);
+                IntPtr hBitmap = btmp.GetHbitmap(System.Drawing.Color.Transparent);
+                try
+                {
+                    vm.NodeImage = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, new System.Windows.Int32Rect(0, 0, btmp.Width, btmp.Height), null);
+                }
+                finally
+                {
+                    DeleteObject(hBitmap);
+                }
 
                 // This guard covers only the log text built from the selected cell's item.
                 try
@@ -526,6 +544,10 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryWizard.View
                     logger.LogMessage("UI: WimGrid_PreviewMouseLeftButtonDown(): Exception error thrown trying to log information on wim image.", LogLevel.ERROR);
                 }
 
+            }
+            if (btmp != null)
+            {
+                btmp.Dispose();
             }
             logger.LogMessage(txt);
         }
