@@ -440,6 +440,7 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryWizard.ViewModel
 			get { return !_isexpanded; }
 			set
 			{
+				_isexpanded = !value;
 				OnPropertyChanged("MappedPanelText");
 				OnPropertyChanged("PanelContracted");
 				OnPropertyChanged("PanelExpanded");
