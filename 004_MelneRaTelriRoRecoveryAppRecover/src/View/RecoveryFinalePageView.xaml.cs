@@ -53,13 +53,6 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryWizard.View
                 viewModel.BuildVMData();
                 viewModel.UpdateList();
 
-                // UpdateList replaces the task list, so the tree's binding is re-read.
-                BindingExpression listBindingExpression = BindingOperations.GetBindingExpression(this.tvSumaryData, ItemsControl.ItemsSourceProperty);
-                if (listBindingExpression != null)
-                {
-                    listBindingExpression.UpdateTarget();
-                }
-
                 //force bind the items to the datagrid
                 BindingExpression valueBindingExpression = BindingOperations.GetBindingExpression(this.DiskPartGrid, ItemsControl.ItemsSourceProperty);
                 if (valueBindingExpression != null)

@@ -286,14 +286,17 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryWizard.ViewModel
         /// </summary>
         private void GetErrorList()
         {
-            // The old collection is emptied before it is replaced, so any view still holding it
+            // The existing collection is emptied and reused, so any view still holding it
             // shows no stale rows.
             if (SumaryDataItems != null)
             {
                 _sumaryDataItems.Clear();
             }
-            
-            _sumaryDataItems = new ObservableCollection<SumaryData>();
+            else
+            {
+                _sumaryDataItems = new ObservableCollection<SumaryData>();
+                OnPropertyChanged("SumaryDataItems");
+            }
         
             if (_recovery != null)
             {
