@@ -29,10 +29,10 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryWizard.ViewModel
         private string _hardwarePlatform;
         private string _OSHAL;
         private string _requiredHAL;
-        private Visibility _greenCheckImageVisibility;
-        private Visibility _redXImageVisibility;
-        private Visibility _HALIsCompatibleLabelVisibility;
-        private Visibility _HALIsNotCompatibleLabelVisibility;
+        private Visibility _greenCheckImageVisibility = Visibility.Hidden;
+        private Visibility _redXImageVisibility = Visibility.Hidden;
+        private Visibility _HALIsCompatibleLabelVisibility = Visibility.Hidden;
+        private Visibility _HALIsNotCompatibleLabelVisibility = Visibility.Hidden;
         private bool _repairHALButtonIsEnabled;
         /// <summary>
         /// Starts true and nothing here sets it false, so this page never blocks Next or Finish.
