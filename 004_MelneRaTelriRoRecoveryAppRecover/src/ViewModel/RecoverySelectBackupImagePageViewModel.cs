@@ -30,7 +30,7 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryWizard.ViewModel
         private VLLogger logger;
         /// <summary>
         /// Defaults to false, so Next and Finish stay disabled until a folder builds a valid image
-        /// store. A later failed browse does not set it back to false.
+        /// store. A later failed browse sets it back to false.
         /// </summary>
         private bool okToGoToNextPage;
         #endregion
@@ -115,8 +115,8 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryWizard.ViewModel
         //------------------------------------------------------------
         internal override bool IsBootOrderPage()
         {
-            // Returns true for the boot-order query even though this page selects the backup.
-            return true;
+            // This page selects the backup, so it is not the boot order page.
+            return false;
         }
 
         //------------------------------------------------------------
@@ -261,6 +261,7 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryWizard.ViewModel
                 backupFolderName != OPERATION_CANCELLED)
             {
                 // Found image folder path, store for later use
+                okToGoToNextPage = false;
                 _backupFolderPath = backupFolderName;
                 OnPropertyChanged("BackupFolderPath");
 
@@ -527,6 +528,7 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryWizard.ViewModel
                 else  if (backupFolderName != null)
                 {
                     // Empty value, couldn't find TelriRo folder
+                    okToGoToNextPage = false;
                     _statusMessageText = backupFolderName + "does not contain the necessary TelriRo backup files to perform a recovery.";
                     OnPropertyChanged("StatusMessageText");
                     _statusBorderVisibility = System.Windows.Visibility.Visible;
@@ -539,6 +541,7 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryWizard.ViewModel
                 else
                 {
                     // Error getting value from folder browser dialog
+                    okToGoToNextPage = false;
                     _statusMessageText = "There was an error getting the selected folder containing the TelriRo backup files.";
                     OnPropertyChanged("StatusMessageText");
                     _statusBorderVisibility = System.Windows.Visibility.Visible;
