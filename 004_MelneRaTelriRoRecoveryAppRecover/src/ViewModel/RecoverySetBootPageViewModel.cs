@@ -692,7 +692,7 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryWizard.ViewModel
                                                         }
                                                         finally
                                                         {
-                                                            retCode = true;     // Set return value to success.
+                                                            retCode = (bootOrderTaskState == TaskState.Committed);     // Set return value to success only when committed.
                                                         } // end finally
                                                     }
                                                     else
