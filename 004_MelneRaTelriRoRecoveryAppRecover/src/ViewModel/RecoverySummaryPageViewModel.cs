@@ -97,7 +97,7 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryWizard.ViewModel
 
         internal override bool CanMoveToStartPage()
         {
-            return true;
+            return _canmovestart;
         }
 
         internal override bool DoMoveToStartPage()
@@ -730,10 +730,10 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryWizard.ViewModel
                 {
                     _sumaryDataItems.Clear();
                 }
-                // Replaces the collection object rather than refilling it, and no change
-                // notification is raised for SumaryDataItems, so a binding holding the old
-                // instance sees it cleared.
+                // Replaces the collection object rather than refilling it, and raises a change
+                // notification for SumaryDataItems so bindings pick up the new instance.
                 _sumaryDataItems = new ObservableCollection<SumaryData>();
+                OnPropertyChanged("SumaryDataItems");
 
                 if (_recovery != null)
                 {
@@ -793,6 +793,7 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryWizard.ViewModel
                     _sumaryDataItems.Clear();
                 }
                 _sumaryDataItems = new ObservableCollection<SumaryData>();
+                OnPropertyChanged("SumaryDataItems");
 
                 if (_recovery != null)
                 {
