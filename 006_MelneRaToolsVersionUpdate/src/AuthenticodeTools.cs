@@ -38,8 +38,9 @@ namespace MelneRa.Tools.VersionUpdate
 			process.EnableRaisingEvents = true;
 
 			process.Start();
-			process.WaitForExit();
+			process.BeginErrorReadLine();
 			standardOut = process.StandardOutput.ReadToEnd();
+			process.WaitForExit();
 
 			MessageBox.Show("signTool output  for file '" + file + "' = \n" + standardOut);
 
