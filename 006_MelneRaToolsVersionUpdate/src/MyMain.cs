@@ -242,7 +242,7 @@ namespace MelneRa.Tools.VersionUpdate
 
                             // an IP address contains 3 .s
                             char[] charsToTrim = {'0', '1', '2', '3', '4', '5', '6', '7', '8', '9' };
-                            string res = xmlURL.Trim(charsToTrim);
+                            string res = string.Join("", xmlURL.Split(charsToTrim));
 
                             // if only 3 .s are left after trimming the digits, our URL probably contains the IP address. (xxx.xxx.xxx.xxx)
                             if (res.Length == 3)
@@ -333,7 +333,7 @@ namespace MelneRa.Tools.VersionUpdate
                            
                             // an IP address contains 3 .s
                             char[] charsToTrim = { '0', '1', '2', '3', '4', '5', '6', '7', '8', '9' };
-                            string res = exeServerURL.Trim(charsToTrim);
+                            string res = string.Join("", exeServerURL.Split(charsToTrim));
 
                             // if only 3 .s are left after trimming the digits, our URL probably contains the IP address. (xxx.xxx.xxx.xxx)
                             if (res.Length == 3)
