@@ -1354,9 +1354,9 @@ internal static void DoSetBCDApplicationDeviceRoot(ITask task) {
                     builder.Append(ntDevicePath);
                     logger.LogInfoMessage(builder.ToString());
 
-                    // The empty store path is the one the other BCD tasks log as the system store.
-                    // The store named by the task is used only for reading here.
-                    capi.SetBCDApplicationDevice(String.Empty, applicationId, valueFormat, ntDevicePath);
+                    // The value is written to the same store it was read from. An empty store path
+                    // is the one the other BCD tasks log as the system store.
+                    capi.SetBCDApplicationDevice(bcdStore.FilePath, applicationId, valueFormat, ntDevicePath);
                 }
             }
         }
