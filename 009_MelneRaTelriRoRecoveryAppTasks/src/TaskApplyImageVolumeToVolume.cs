@@ -242,9 +242,8 @@ namespace MelneRa.TelriRo.RecoveryApp.Tasks
         {
             try
             {
-                // Undo goes through Target directly, not through the matching volume in Machine
-                // that DoTask changed.
-                Volume vol = Target as Volume;
+                // Undo goes through the matching volume in Machine that DoTask changed.
+                Volume vol = DiskManagementUtility.FindMatchingVolumeIn(Target, Machine) as Volume;
                 vol.ImageVolume = null;
 
                 ImageVolume iv = VolumeToRestore as ImageVolume;
@@ -316,13 +315,13 @@ namespace MelneRa.TelriRo.RecoveryApp.Tasks
             try
             {
                 // Paths are compared by walking the child's ancestors up to the root and matching
-                // FullName as exact strings. For example, D:\ and D:\imgs\a match at the second
+                // FullName as strings, ignoring case. For example, D:\ and D:\imgs\a match at the second
                 // step.
                 DirectoryInfo pinfo = new DirectoryInfo(parent);
                 DirectoryInfo cinfo = new DirectoryInfo(child);
                 while (cinfo != null)
                 {
-                    if (cinfo.FullName == pinfo.FullName)
+                    if (string.Equals(cinfo.FullName, pinfo.FullName, StringComparison.OrdinalIgnoreCase))
                     {
                         isSubdirectory = true;
                         break;
