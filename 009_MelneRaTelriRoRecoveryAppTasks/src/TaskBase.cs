@@ -586,9 +586,17 @@ namespace MelneRa.TelriRo.RecoveryApp.Tasks
 
                 // Do the task.
                 DoSubtasks();
-                // If a subtask or DoTask throws, the state stays Ready or Undone, while the
-                // subtasks done before the error remain Done.
-                DoTask();
+                // If a subtask or DoTask throws, the state stays Ready or Undone. Subtasks done
+                // before a subtask error remain Done; if DoTask throws, the subtasks are undone.
+                try
+                {
+                    DoTask();
+                }
+                catch
+                {
+                    UndoSubtasks();
+                    throw;
+                }
                 logger.LogInfoMessage("Task " + GetType() + " is done.");
 
                 CurrentState = TaskState.Done;
