@@ -24,6 +24,7 @@ namespace MelneRa.TelriRo.RecoveryApp.Tasks
 
 		Func<IDisk> targetFunc;
 		IDisk targetDisk;
+		bool originalsPending;
 
         /// <summary>
 		/// Create an instance of a task that will convert the target disk style from MBR to GPT or
@@ -65,9 +66,14 @@ namespace MelneRa.TelriRo.RecoveryApp.Tasks
 			this.newPartitionStyle = newPartitionStyle;
 			this.newGPTDiskId = Guid.Empty; 
 			this.newMBRDiskSignature = 0; 
-			this.originalPartitionStyle = this.Target.PartitionStyle;
-			this.originalGPTDiskId = this.Target.GPTDiskId;
-			this.originalMBRDiskSignature = this.Target.MBRDiskSignature;
+			IDisk initialTarget = this.Target;
+			this.originalsPending = (initialTarget == null);
+			if (initialTarget != null)
+			{
+				this.originalPartitionStyle = initialTarget.PartitionStyle;
+				this.originalGPTDiskId = initialTarget.GPTDiskId;
+				this.originalMBRDiskSignature = initialTarget.MBRDiskSignature;
+			}
 		}
 
 		#region Properties
@@ -146,6 +152,14 @@ namespace MelneRa.TelriRo.RecoveryApp.Tasks
                 {
                     this.AddReasonNotAllowed(ReasonNotAllowed.PriorTaskStepFailure);
                     return false;
+                }
+
+                if (this.originalsPending)
+                {
+                    this.originalPartitionStyle = this.targetDisk.PartitionStyle;
+                    this.originalGPTDiskId = this.targetDisk.GPTDiskId;
+                    this.originalMBRDiskSignature = this.targetDisk.MBRDiskSignature;
+                    this.originalsPending = false;
                 }
 
                 if (this.ScratchPad == null)
