@@ -55,9 +55,9 @@ namespace MelneRa.TelriRo.RecoveryApp.Tasks
 				if (ScratchPad == null)
 					ScratchPad = Machine.Clone();
 
-				// The disk is looked up in Machine, not in the scratch pad, so the checks and the
-				// subtasks below act on the real machine's disk object.
-				IDisk scratchTarget = DiskManagementUtility.FindEquivalentDiskIn(Target, Machine);
+				// The disk is looked up in the scratch pad, so the checks and the
+				// subtasks below act on the scratch machine's disk object.
+				IDisk scratchTarget = DiskManagementUtility.FindEquivalentDiskIn(Target, ScratchPad);
 				if (scratchTarget == null)
 				{
 					throw new TelriRoException("Unable to find target disk in task workspace.");
