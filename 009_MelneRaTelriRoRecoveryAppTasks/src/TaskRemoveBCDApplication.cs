@@ -232,8 +232,7 @@ namespace MelneRa.TelriRo.RecoveryApp.Tasks
             {
                 IBCDStore planStore = DiskManagementUtility.FindMatchingBCDStoreIn(this.BCDStore, this.Machine);
                 IVolume planVolume = DiskManagementUtility.FindMatchingVolumeIn(this.Volume, this.Machine);
-                IBCDApplication planApp =
-                    DiskManagementUtility.FindMatchingBCDApplicationIn(this.ApplicationToRemove, this.Machine);
+                IBCDApplication planApp = this.targetApplication;
                 planStore.AddApplication(planApp);
                 planVolume.AddBCDApplication(planApp);
             } // end try

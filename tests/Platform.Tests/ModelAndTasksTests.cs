@@ -165,6 +165,23 @@ namespace Platform.Tests
         }
 
         [Fact]
+        public void ApplyImageToTheWindowsVolumeIsUndoneWithItsBootEntry()
+        {
+            IMachine machine = BuildMachine();
+            IVolume cVolume = VolumeWithLetter(machine, @"C:\");
+            IBCDApplication loader = machine.BCDStore.GetOSLoaders().Single();
+
+            ITask task = TaskFactory.CreateTaskToApplyImageToVolume(BuildImageVolume(@"C:\", 20 * GiB, 8 * GiB), cVolume);
+
+            Assert.Equal(TaskState.Ready, task.Try());
+            Assert.Equal(TaskState.Done, task.Do());
+            Assert.Empty(machine.BCDStore.GetOSLoaders());
+            Assert.Equal(TaskState.Undone, task.Undo());
+            Assert.Same(loader, machine.BCDStore.GetOSLoaders().Single());
+            Assert.Same(loader, cVolume.GetBCDApplications().Single());
+        }
+
+        [Fact]
         public void RemovingAVolumeOfTwoPartitionsOnOneDiskIsUndone()
         {
             IMachine machine = BuildMachine();
