@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using MelneRa.TelriRo.Common.Exceptions;
 using MelneRa.TelriRo.RecoveryApp.PlatformModel;
@@ -13,6 +14,7 @@ namespace MelneRa.TelriRo.RecoveryApp.Tasks
 	{
 		private string newRoot;
 		private string oldRoot;
+		private List<BCDDeviceElement> resetElements = new List<BCDDeviceElement>();
 
 		public TaskSetBCDApplicationDeviceRoot(
 			IImageVolume volumeToRestore,
@@ -145,6 +147,7 @@ namespace MelneRa.TelriRo.RecoveryApp.Tasks
 							{
 								//replace with new prefix (newPrefix) and keep the path the same as before
 								BCDStoreUtility.ResetDeviceRootTo(bcdDeviceElem.Value, newRoot);
+								resetElements.Add(bcdDeviceElem);
 							}
 						}
 					}
@@ -161,8 +164,8 @@ namespace MelneRa.TelriRo.RecoveryApp.Tasks
 		}
 
 		/// <summary>
-		/// Reverses DoTask by swapping the roles of the two roots; an element that was already
-		/// under the new root before DoTask ran is moved to the old root as well.
+		/// Reverses DoTask by swapping the roles of the two roots; only elements that DoTask
+		/// moved are moved back to the old root.
 		/// </summary>
 		internal override void UndoTask()
 		{
@@ -185,7 +188,7 @@ namespace MelneRa.TelriRo.RecoveryApp.Tasks
 							
 							//set device root 
 							//if matches the root to be undone (newBcdPrefix)
-							if (BCDStoreUtility.IsDeviceRootedAt(bcdDeviceElem.Value, newRoot))
+							if (resetElements.Contains(bcdDeviceElem) && BCDStoreUtility.IsDeviceRootedAt(bcdDeviceElem.Value, newRoot))
 							{
 								//replace with old prefix (oldBcdPrefix) and keep the path the same as before
 								BCDStoreUtility.ResetDeviceRootTo(bcdDeviceElem.Value, oldRoot);
