@@ -208,7 +208,7 @@ namespace MelneRa.TelriRo.RecoveryApp.Tasks
                 targetBCDStore =
                     BCDStore;
                 targetBCDBootManager =
-                    BCDBootManager;
+                    targetBCDStore == null ? null : BCDBootManager;
                 newBootSequence =
                     BootSequence;
                 if (this.BCDStore == null    ||
