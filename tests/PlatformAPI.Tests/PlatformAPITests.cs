@@ -152,7 +152,7 @@ namespace PlatformAPI.Tests
 
         #endregion
 
-        #region issue 4: reading the machine and the backup
+        #region reading the machine and the backup
 
         [Fact]
         public void BuildModel_ReadsDisksVolumesAndBCDStoreOfTheMachine()
@@ -244,7 +244,7 @@ namespace PlatformAPI.Tests
 
         #endregion
 
-        #region issue 5: committing tasks
+        #region committing tasks
 
         /// <summary>Try, Confirm when asked, Do, then Commit through the platform API.</summary>
         static TaskState TryDoCommit(ITask task)
