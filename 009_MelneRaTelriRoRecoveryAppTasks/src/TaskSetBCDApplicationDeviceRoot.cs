@@ -80,7 +80,7 @@ namespace MelneRa.TelriRo.RecoveryApp.Tasks
 					foreach (var element in bcdObject.Properties)
 					{
 						// get list of BCD elements for device & DevicePartitionUsingOffset datatypes
-						if (element.Datatype == 285212673 || element.Datatype == 553648129)
+						if (element.Datatype == BootManagementConstants.BCDLibrary_ApplicationDevice || element.Datatype == BootManagementConstants.BCDOSLoader_OSDevice)
 						{
 							var bcdDeviceElem = element as BCDDeviceElement;
 							
@@ -137,7 +137,7 @@ namespace MelneRa.TelriRo.RecoveryApp.Tasks
 					foreach (var element in bcdObject.Properties)
 					{
 						// get list of BCD elements for device & DevicePartitionUsingOffset datatypes
-						if (element.Datatype == 285212673 || element.Datatype == 553648129)
+						if (element.Datatype == BootManagementConstants.BCDLibrary_ApplicationDevice || element.Datatype == BootManagementConstants.BCDOSLoader_OSDevice)
 						{
 							var bcdDeviceElem = element as BCDDeviceElement;
 							
@@ -182,7 +182,7 @@ namespace MelneRa.TelriRo.RecoveryApp.Tasks
 					foreach (var element in bcdObject.Properties)
 					{
 						// get list of BCD elements for device & DevicePartitionUsingOffset datatypes
-						if (element.Datatype == 285212673 || element.Datatype == 553648129)
+						if (element.Datatype == BootManagementConstants.BCDLibrary_ApplicationDevice || element.Datatype == BootManagementConstants.BCDOSLoader_OSDevice)
 						{
 							var bcdDeviceElem = element as BCDDeviceElement;
 							
