@@ -1,6 +1,6 @@
 // Stand-in for the log server (the LogFileServer program, another host that is not rebuilt here)
-// that 005_LogFileClient uploads the recovery run's log files and crash dumps to.
-// It serves the ILogFileServer contract (005_LogFileClient/src/LogServerRef/ILogFileServer.cs) over
+// that LogFileClient uploads the recovery run's log files and crash dumps to.
+// It serves the ILogFileServer contract (LogFileClient/src/LogServerRef/ILogFileServer.cs) over
 // HTTP on 127.0.0.1 with System.Net.HttpListener: SOAP 1.1 (basicHttpBinding) and SOAP 1.2 with
 // WS-Addressing 1.0 (wsHttpBinding with security mode None). Each uploaded file is saved under its
 // name in the storage folder; the answer is the contract's LogFileError by name: SUCCESS,

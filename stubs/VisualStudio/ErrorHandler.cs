@@ -2,7 +2,7 @@
 // Visual Studio SDK (package Microsoft.VisualStudio.Shell.Framework). That package is made for IDE
 // add-ons and brings the IDE SDK (about fifty packages and its analyzers) into every project that
 // uses MelneRa.TelriRo.Common, so only the members 001's device and driver control calls are
-// written here, with the SDK's behaviour. Compiled into 001_MelneRa (internal to that assembly).
+// written here, with the SDK's behaviour. Compiled into MelneRa.TelriRo.Common (internal to that assembly).
 using System.Runtime.InteropServices;
 
 namespace Microsoft.VisualStudio
