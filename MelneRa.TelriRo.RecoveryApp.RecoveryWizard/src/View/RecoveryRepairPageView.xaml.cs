@@ -59,8 +59,7 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryWizard.View
                 OSsComboBoxRef = comboBox;
 
                 // The list is filled by GetAvailableOSsInfo during the UserControl Loaded event,
-                // which does not run before this child's Loaded. Selecting index 0 on a list that
-                // is still empty selects nothing.
+                // which WPF raises before this child's Loaded, so index 0 selects the first OS.
                 comboBox.ItemsSource = OSsOnRecoveryMachine;
                 comboBox.SelectedIndex = 0;
                 
