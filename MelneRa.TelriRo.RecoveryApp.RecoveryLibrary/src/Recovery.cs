@@ -777,9 +777,9 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryLibrary
                     validDir = false;
                     while (validDir == false)
                     {
-                        recoveryMainWindow = System.Windows.Application.Current.MainWindow; //needed for the call, or you'll have a screen w/no title
-                        HwndSource windowSource = (HwndSource)PresentationSource.FromVisual(recoveryMainWindow);
-                        IntPtr windowHandle = windowSource.Handle;
+                        recoveryMainWindow = (null != System.Windows.Application.Current) ? System.Windows.Application.Current.MainWindow : null; //needed for the call, or you'll have a screen w/no title
+                        HwndSource windowSource = (null != recoveryMainWindow) ? (HwndSource)PresentationSource.FromVisual(recoveryMainWindow) : null;
+                        IntPtr windowHandle = (null != windowSource) ? windowSource.Handle : IntPtr.Zero;
 
                         //Open the Open Folder dialog
                         String userFolder = FileDialogAPI.GetFolderNameFromUser("Select Folder To Save Log File To",
