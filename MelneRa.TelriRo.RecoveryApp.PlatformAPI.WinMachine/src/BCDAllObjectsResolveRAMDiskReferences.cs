@@ -102,7 +102,7 @@ namespace MelneRa.TelriRo.RecoveryApp.PlatformAPI.WinMachine
                 {
                     char[] spaceOrComma = new char[] { ' ', ',' };
                     // Several references may share one line, separated by spaces or commas.
-                    string[] inheritReferences = value.Split(spaceOrComma);
+                    string[] inheritReferences = value.Split(spaceOrComma, StringSplitOptions.RemoveEmptyEntries);
 
                     foreach (string inheritReference in inheritReferences)
                     {
@@ -126,9 +126,8 @@ namespace MelneRa.TelriRo.RecoveryApp.PlatformAPI.WinMachine
                                 referenced = inherit;
                                 break;
                             }
-                            // Compared even when a GUID was parsed, since the alias is then null;
-                            // an inherited object whose Alias is null would match.
-                            if (inherit.Alias == referenceIdAlias)
+                            // The alias is compared only when the reference parsed as an alias.
+                            if (referenceIdAlias != null && inherit.Alias == referenceIdAlias)
                             {
                                 referenced = inherit;
                                 break;
