@@ -370,7 +370,11 @@ namespace MelneRa.TelriRo.RecoveryApp.PlatformModel
                     AddProperty(bootsequenceelement);
                 }
 
-                // ...for every OS loader application in the boot sequence, add it to the boot sequence list.
+                // ...clear the old list, then for every OS loader application in the boot sequence, add it to the boot sequence list.
+                foreach (IBCDObject oldobject in bootsequenceelement.Value)
+                {
+                    bootsequenceelement.RemoveObject(oldobject);
+                }
                 foreach (BCDOSLoaderApplication bcdosloaderapplication in applicationlist)
                 {
                     bootsequenceelement.AddObject(bcdosloaderapplication);
@@ -394,7 +398,11 @@ namespace MelneRa.TelriRo.RecoveryApp.PlatformModel
                     AddProperty(displayorderelement);
                 }
 
-                // ...for every OS loader application in the boot sequence, add it to the display order list.
+                // ...clear the old list, then for every OS loader application in the boot sequence, add it to the display order list.
+                foreach (IBCDObject oldobject in displayorderelement.Value)
+                {
+                    displayorderelement.RemoveObject(oldobject);
+                }
                 foreach (BCDOSLoaderApplication bcdosloaderapplication in applicationlist)
                 {
                     displayorderelement.AddObject(bcdosloaderapplication);

@@ -214,8 +214,7 @@ namespace MelneRa.TelriRo.RecoveryApp.PlatformModel
                     }
 
                     // The size check uses the largest unpartitioned segment anywhere on the disk.
-                    // The LDM segment itself is always placed at size minus 1 MB, whether or not
-                    // that space is free.
+                    // The LDM segment itself is always carved out at size minus 1 MB.
                     if (partitionStyle == PartitionStyle.MBR && value == StorageStyle.Dynamic)
                     {
                         // before changing storage style to dynamic, need to know there is free space at end of disk for LDM database
@@ -228,10 +227,10 @@ namespace MelneRa.TelriRo.RecoveryApp.PlatformModel
                         UInt64 freeSpaceOffset = size - Disk.mbrLDMSize;
                         try
                         {
-                            // If the offset key already exists, SortedList throws and the
-                            // exception is swallowed. The storage style still becomes Dynamic, and
-                            // the existing segment at that offset is kept as it is.
-                            diskSegments.Add(freeSpaceOffset, new DiskSegment(this, freeSpaceOffset, Disk.mbrLDMSize, ReservedFor.LDM));
+                            // If that last 1 MB is not free (already reserved, say), the carve
+                            // throws and the exception is swallowed. The storage style still
+                            // becomes Dynamic, and the segment there is kept as it is.
+                            GetSegmentFromFreeSpaceForOffsetAndSize(freeSpaceOffset, Disk.mbrLDMSize).ReservedFor = ReservedFor.LDM;
                         }
                         catch (Exception)
                         {
@@ -641,8 +640,7 @@ namespace MelneRa.TelriRo.RecoveryApp.PlatformModel
 
                 // On a disk with no partitions, a first partition placed further in moves the
                 // reserved front area up to its offset, capped at 2 MB. The layout is then
-                // rebuilt, which also discards any LDM segment. For GPT, the back reserved block
-                // is rebuilt with the new startingOffset as its length.
+                // rebuilt; a Dynamic MBR disk gets its LDM segment back.
                 if (partitions.Count <= 0 && offset > startingOffset)
                 {
                     startingOffset = offset;
@@ -655,6 +653,8 @@ namespace MelneRa.TelriRo.RecoveryApp.PlatformModel
                     {
                         case PartitionStyle.MBR:
                             InitializeAsMBR();
+                            if (storageStyle == StorageStyle.Dynamic)
+                                GetSegmentFromFreeSpaceForOffsetAndSize(this.size - Disk.mbrLDMSize, Disk.mbrLDMSize).ReservedFor = ReservedFor.LDM;
                             break;
                         case PartitionStyle.GPT:
                             InitializeAsGPT();
@@ -1185,9 +1185,8 @@ namespace MelneRa.TelriRo.RecoveryApp.PlatformModel
         }
 
         /// <summary>
-        /// The back reserved block has the same length as the front one and always ends exactly at
-        /// size. It takes the length of startingOffset, not of minimumGPTPartitionTableSize. If
-        /// startingOffset has been grown past 16384, the back block runs past the end of the disk.
+        /// The back reserved block holds the backup table: minimumGPTPartitionTableSize long, it
+        /// always ends exactly at size, whatever startingOffset has grown to.
         /// </summary>
         private void InitializeAsGPT()
         {
@@ -1195,7 +1194,7 @@ namespace MelneRa.TelriRo.RecoveryApp.PlatformModel
             UInt64 free = backupGPTTableOffset - startingOffset;
             diskSegments.Add(0, new DiskSegment(this, 0, startingOffset, ReservedFor.GPT));
             diskSegments.Add(startingOffset, new DiskSegment(this, startingOffset, free, ReservedFor.NotReserved));
-            diskSegments.Add(backupGPTTableOffset, new DiskSegment(this, backupGPTTableOffset, startingOffset, ReservedFor.GPT));
+            diskSegments.Add(backupGPTTableOffset, new DiskSegment(this, backupGPTTableOffset, Disk.minimumGPTPartitionTableSize, ReservedFor.GPT));
         }
 
         /// <summary>

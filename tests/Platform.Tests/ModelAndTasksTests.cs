@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using MelneRa.TelriRo.RecoveryApp.PlatformModel;
 using MelneRa.TelriRo.RecoveryApp.Tasks;
@@ -99,6 +100,39 @@ namespace Platform.Tests
             Assert.Equal(3u, cloneC.GetPartitions().Single().Number);
             Assert.Equal(BCDApplicationType.OSLoader, cloneC.GetBCDApplications().Single().ApplicationType);
             Assert.Equal(2, clone.GetVolumes().Length);
+        }
+
+        [Fact]
+        public void ADynamicMBRDiskKeepsItsLastMiBForTheLDMDatabase()
+        {
+            IMachine machine = PlatformModelFactory.CreateMachineForNameAndFirmware("PC2", Firmware.BIOS);
+            Disk disk = (Disk)machine.CreateMBRDisk(@"\\?\PhysicalDrive1", 1, 0x1234, 10 * GiB);
+
+            disk.StorageStyle = StorageStyle.Dynamic;
+            Assert.Equal(disk.Size - 1 * MiB, disk.GetDiskSegments().Max(s => s.Offset + s.Extent));
+
+            // A first partition further in rebuilds the layout around a larger front area.
+            disk.CreateNewPartitionForOffsetAndSize(1 * MiB, 1 * GiB, 1);
+            Assert.Equal(disk.Size - 1 * MiB, disk.GetDiskSegments().Max(s => s.Offset + s.Extent));
+            Assert.Throws<CannotFindFreeSegmentOnDiskForOffsetAndSizeException>(
+                () => disk.CreateNewPartitionForOffsetAndSize(disk.Size - 1 * MiB, 1 * MiB, 2));
+        }
+
+        [Fact]
+        public void SettingTheBootSequenceReplacesTheOldOne()
+        {
+            BCDStore store = (BCDStore)BuildMachine().BCDStore;
+            BCDBootManagerApplication bootManager = (BCDBootManagerApplication)store.BootManager;
+            IBCDObject first = (IBCDObject)store.GetOSLoaders().Single();
+            BCDOSLoaderApplication second = new BCDOSLoaderApplication(store, "Windows Boot Loader", Guid.NewGuid(), "");
+            store.AddApplication(second);
+
+            bootManager.SetBootSequence(new List<Guid> { first.Id, second.Id });
+            bootManager.SetBootSequence(new List<Guid> { second.Id });
+
+            Assert.Equal(new IBCDApplication[] { second }, bootManager.BootSequence);
+            Assert.Equal(new IBCDObject[] { second },
+                bootManager.Properties.OfType<BCDObjectListElement>().Single(e => e.Datatype == 0x24000002).Value);
         }
 
         [Fact]
