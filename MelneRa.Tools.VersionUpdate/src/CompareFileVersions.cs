@@ -580,10 +580,9 @@ namespace MelneRa.Tools.VersionUpdate
         }
 
         /// <summary>
-        /// Sends up to two echo requests, each with a 15 ms timeout, and returns true on the first
-        /// success. A slow but working link can therefore report no network. Ping.Send throws
-        /// rather than returning false for some failures, such as an address that is not reachable
-        /// at all.
+        /// Sends up to two echo requests, each with a one-second timeout, and returns true on the
+        /// first success. Ping.Send throws rather than returning false for some failures, such as
+        /// an address that is not reachable at all.
         /// </summary>
         public bool PingIPAddress(string ip)
         {
@@ -598,11 +597,11 @@ namespace MelneRa.Tools.VersionUpdate
             // Create a buffer of 32 bytes of data to be transmitted.
             string data = "aaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaa";
             byte[] buffer = System.Text.Encoding.ASCII.GetBytes(data);
-            int timeout = 15;
+            int timeout = 1000;
 
-            // Wait 15 milliseconds for a reply.  try this a few times
+            // Wait a second for a reply.  try this a few times
             int waitSeconds = 2;
-            // waitSeconds is the number of attempts, not seconds: 2 tries at 15 ms each.
+            // waitSeconds is the number of attempts, one second each.
             for (int i = 0; i <waitSeconds; i++)
             {
                 System.Net.NetworkInformation.PingReply reply = ping.Send(ipAddress, timeout, buffer, options);

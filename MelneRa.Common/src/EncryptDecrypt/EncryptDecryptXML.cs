@@ -304,15 +304,15 @@ namespace MelneRa.Common.EncryptDecrypt
                     }
                 }
             }
-            catch (NotSupportedException e) { MessageBox.Show("DecryptToArgumentsObject(): NotSupportedException Exception error.\nMessage: " + e.Message, "Encrypt", MessageBoxButtons.OK, MessageBoxIcon.Hand); }
-            catch (ObjectDisposedException e) { MessageBox.Show("DecryptToArgumentsObject(): ObjectDisposedException Exception error.\nMessage: " + e.Message, "Encrypt", MessageBoxButtons.OK, MessageBoxIcon.Hand); }
-            catch (ArgumentOutOfRangeException e) { MessageBox.Show("DecryptToArgumentsObject(): ArgumentOutOfRangeException Exception error.\nMessage: " + e.Message, "Encrypt", MessageBoxButtons.OK, MessageBoxIcon.Hand); }
-            catch (PathTooLongException e) { MessageBox.Show("DecryptToArgumentsObject(): PathTooLongException Exception error.\nMessage: " + e.Message, "Encrypt", MessageBoxButtons.OK, MessageBoxIcon.Hand); }
-            catch (System.Security.SecurityException e) { MessageBox.Show("DecryptToArgumentsObject(): SecurityException Exception error.\nMessage: " + e.Message, "Encrypt", MessageBoxButtons.OK, MessageBoxIcon.Hand); }
-            catch (ArgumentNullException e) { MessageBox.Show("DecryptToArgumentsObject(): ArgumentNullException Exception error.\nMessage: " + e.Message, "Encrypt", MessageBoxButtons.OK, MessageBoxIcon.Hand); }
-            catch (FileNotFoundException e) { MessageBox.Show("DecryptToArgumentsObject(): FileNotFoundException Exception error.\nMessage: " + e.Message, "Encrypt", MessageBoxButtons.OK, MessageBoxIcon.Hand); }
-            catch (IOException e) { MessageBox.Show("DecryptToArgumentsObject(): IOException Exception error.\nMessage: " + e.Message, "Encrypt", MessageBoxButtons.OK, MessageBoxIcon.Hand); }
-            catch (ArgumentException e) { MessageBox.Show("DecryptToArgumentsObject(): ArgumentException Exception error.\nMessage: " + e.Message, "Encrypt", MessageBoxButtons.OK, MessageBoxIcon.Hand); }
+            catch (NotSupportedException e) { errorHappened = true; MessageBox.Show("DecryptToArgumentsObject(): NotSupportedException Exception error.\nMessage: " + e.Message, "Encrypt", MessageBoxButtons.OK, MessageBoxIcon.Hand); }
+            catch (ObjectDisposedException e) { errorHappened = true; MessageBox.Show("DecryptToArgumentsObject(): ObjectDisposedException Exception error.\nMessage: " + e.Message, "Encrypt", MessageBoxButtons.OK, MessageBoxIcon.Hand); }
+            catch (ArgumentOutOfRangeException e) { errorHappened = true; MessageBox.Show("DecryptToArgumentsObject(): ArgumentOutOfRangeException Exception error.\nMessage: " + e.Message, "Encrypt", MessageBoxButtons.OK, MessageBoxIcon.Hand); }
+            catch (PathTooLongException e) { errorHappened = true; MessageBox.Show("DecryptToArgumentsObject(): PathTooLongException Exception error.\nMessage: " + e.Message, "Encrypt", MessageBoxButtons.OK, MessageBoxIcon.Hand); }
+            catch (System.Security.SecurityException e) { errorHappened = true; MessageBox.Show("DecryptToArgumentsObject(): SecurityException Exception error.\nMessage: " + e.Message, "Encrypt", MessageBoxButtons.OK, MessageBoxIcon.Hand); }
+            catch (ArgumentNullException e) { errorHappened = true; MessageBox.Show("DecryptToArgumentsObject(): ArgumentNullException Exception error.\nMessage: " + e.Message, "Encrypt", MessageBoxButtons.OK, MessageBoxIcon.Hand); }
+            catch (FileNotFoundException e) { errorHappened = true; MessageBox.Show("DecryptToArgumentsObject(): FileNotFoundException Exception error.\nMessage: " + e.Message, "Encrypt", MessageBoxButtons.OK, MessageBoxIcon.Hand); }
+            catch (IOException e) { errorHappened = true; MessageBox.Show("DecryptToArgumentsObject(): IOException Exception error.\nMessage: " + e.Message, "Encrypt", MessageBoxButtons.OK, MessageBoxIcon.Hand); }
+            catch (ArgumentException e) { errorHappened = true; MessageBox.Show("DecryptToArgumentsObject(): ArgumentException Exception error.\nMessage: " + e.Message, "Encrypt", MessageBoxButtons.OK, MessageBoxIcon.Hand); }
             catch (Exception e)
             {
                 errorHappened = true;

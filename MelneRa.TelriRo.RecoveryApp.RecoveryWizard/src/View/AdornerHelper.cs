@@ -318,6 +318,13 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryWizard.View
                             sizeVaue.ToolTip = sizeVaue.Text;
                         }
 
+                        var usedValue = internalAdorner.Child.Template.FindName("textblckUsed", internalAdorner.Child) as TextBlock;
+                        if (usedValue != null)
+                        {
+                            usedValue.Text = GetUsed(adorned);
+                            usedValue.ToolTip = usedValue.Text;
+                        }
+
                         var locatnValue = internalAdorner.Child.Template.FindName("textblckLocation", internalAdorner.Child) as TextBlock;
                         if (locatnValue != null)
                         {

@@ -1842,10 +1842,8 @@ namespace MelneRa.TelriRo.RecoveryApp.RecoveryWizard.ViewModel
                             }
 
                     
-                            // This also runs when Do() was never called because the state was not
-                            // Ready. In that case the cell is still marked mapped and selected,
-                            // even though no task was added.
-                            if (seg != null && taskExceptionCaught == false)
+                            // Only a task that reached Done marks the cell mapped and selected.
+                            if (seg != null && taskExceptionCaught == false && state == TaskState.Done)
                             {
                                 seg_dsvm.IsSelected = true;
                                 seg_dsvm.IsMapped = true;

@@ -219,6 +219,7 @@ namespace MelneRa.TelriRo.Common.DeviceAndDriverControl
                         {
                             var errorCode = Marshal.GetLastWin32Error();
                             var potentialException = new SetupException("Failed to get a line in this .INF: " + file.FullName, null, errorCode);
+                            SafeNativeMethods.SetupCloseInfFile(infHandle);
                             throw potentialException;
                         }
 
@@ -344,6 +345,7 @@ namespace MelneRa.TelriRo.Common.DeviceAndDriverControl
                                     {
                                         var errorCode = Marshal.GetLastWin32Error();
                                         var potentialException = new SetupException("Failed to get a line in this .INF: " + file.FullName, null, errorCode);
+                                        SafeNativeMethods.SetupCloseInfFile(infHandle);
                                         throw potentialException;
                                     }
 
@@ -408,6 +410,7 @@ namespace MelneRa.TelriRo.Common.DeviceAndDriverControl
                 {
                     System.Console.WriteLine("\r\n!!!!failed to process:\r\n\t" + file.FullName + "\r\n");
                 }
+                SafeNativeMethods.SetupCloseInfFile(infHandle);
 
                 // Per file, each id is recorded once, so a file path appears at most once in an
                 // id's list however often the id occurs in that file.
