@@ -132,7 +132,7 @@ namespace Platform.Tests
 
             Assert.Equal(new IBCDApplication[] { second }, bootManager.BootSequence);
             Assert.Equal(new IBCDObject[] { second },
-                bootManager.Properties.OfType<BCDObjectListElement>().Single(e => e.Datatype == 0x24000002).Value);
+                bootManager.Properties.OfType<BCDObjectListElement>().Single(e => e.Datatype == BootManagementConstants.BCDBootMgr_BootSequence).Value);
         }
 
         [Fact]
